@@ -1,0 +1,5 @@
+namespace IxnoTo.EltaNix.Views.Visits;
+
+public partial class VisitHistoryPage : ContentPage
+{
+}

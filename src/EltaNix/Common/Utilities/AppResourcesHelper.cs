@@ -1,0 +1,15 @@
+using IxnoTo.EltaNix.Resources.Styles.IconStyles;
+using Microsoft.Maui.Controls;
+using IxnoTo.EltaNix.Resources.Styles;
+
+namespace IxnoTo.EltaNix.Common.Utilities;
+
+public static class AppResourcesHelper
+{
+    public static Style GetStyleOrNull(this ResourceDictionary d, string key)
+    {
+        d.TryGetValue(key, out var style);
+
+        return style as Style;
+    }
+}

@@ -1,0 +1,18 @@
+using IxnoTo.EltaNix.Models.Visits;
+using IxnoTo.EltaNix.Security.Account;
+using IxnoTo.EltaNix.Services.Visit;
+
+namespace IxnoTo.EltaNix.ViewModels.Visits
+{
+    public class VisitTimeSelectionModalPageModel : BaseViewModel<Visit>
+    {
+        private Visit _Visit;
+        public VisitTimeSelectionModalPageModel() : base()
+        {        }
+
+        public void Init(Visit visit)
+        {
+            _Visit = visit;
+        }
+    }
+}

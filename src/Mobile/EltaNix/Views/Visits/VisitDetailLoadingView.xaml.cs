@@ -1,0 +1,9 @@
+namespace IxnoTo.EltaNix.Views.Visits;
+
+public partial class VisitDetailLoadingView : ContentView
+{
+    public VisitDetailLoadingView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,28 @@
+using System.CodeDom.Compiler;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.Versioning;
+using IxnoTo.EltaNix.Security.ViewModels;
+using IxnoTo.EltaNix.Common.Behaviors;
+using Microsoft.Maui.Controls.Xaml;
+using Telerik.Maui.Controls;
+using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls.Internals;
+namespace IxnoTo.EltaNix.Views.Security
+{
+  public partial class RegisterPage : ContentPage
+  {
+    private RegisterViewModel _ViewModel { get; set; } = new RegisterViewModel();
+    public RegisterPage()
+    {
+      InitializeComponent();
+      base.BindingContext = (object) _ViewModel;
+    }
+    protected override void OnAppearing()
+    {
+      base.OnAppearing();
+      ((VisualElement)txtDomainName).Focus();
+    }
+  }
+}

@@ -1,0 +1,13 @@
+namespace IxnoTo.EltaNix.Models
+{
+    /// <summary>
+    /// Enum NotificationMessageType
+    /// </summary>
+    public enum NotificationMessageType
+    {
+        /// <summary>
+        /// The clock out reminder
+        /// </summary>
+        ClockOutReminder
+    }
+}

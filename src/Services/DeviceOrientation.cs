@@ -1,0 +1,9 @@
+namespace IxnoTo.EltaNix.Services
+{
+	public enum DeviceOrientation
+	{
+		Undefined,
+		Landscape,
+		Portrait
+	}
+}

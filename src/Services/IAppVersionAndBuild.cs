@@ -1,0 +1,8 @@
+namespace IxnoTo.EltaNix.Services
+{
+	public interface IAppVersionAndBuild
+	{
+		string GetVersionNumber();
+		string GetBuildNumber();
+	}
+}

@@ -1,0 +1,10 @@
+namespace IxnoTo.EltaNix.Services
+{
+	public interface IOrientationHandler
+	{
+		DeviceOrientation CurrentOrientation { get; set; }
+		void ForceLandscape();
+		void ForcePortrait();
+		void AllowAny();
+	}
+}

@@ -1,0 +1,12 @@
+using IxnoTo.EltaNix.ViewModels.Messages;
+using Microsoft.Maui.Controls;
+
+namespace IxnoTo.EltaNix.Views.Messages;
+
+public partial class MessageListPage : ContentPage
+{
+	public MessageListPage()
+	{
+		InitializeComponent();
+	}
+}
