@@ -43,7 +43,7 @@ namespace IxnoTo.EltaNix
             AppCenter.Start("android=<APPCENTER_ANDROID_SECRET>;" +
              "ios=<APPCENTER_IOS_SECRET>",
              typeof(Analytics), typeof(Crashes));
-            SessionManager.Instance.StartTrackSessionAsync()
+            SessionManager.Instance.StartTrackSessionAsync(false)
                          .ContinueWith(_ => { });
             SessionManager.Instance.OnSessionExpired += HandleSessionExpired;
             Application.Current.UserAppTheme = AppTheme.Light;
@@ -79,6 +79,7 @@ namespace IxnoTo.EltaNix
         {
             var analyticsService = new AnalyticsService();
             var database = new LiteDatabaseConnection(analyticsService);
+            Common.SystemConfiguration.Initialize(database);
             var httpClient = new JWTHttpClient(new HttpClientHandler());
             var authService = new AuthenticationService(database, httpClient, analyticsService);
 

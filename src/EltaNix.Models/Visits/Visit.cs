@@ -16,6 +16,11 @@ namespace IxnoTo.EltaNix.Models.Visits
 {
     public class Visit : BaseEntityModel
     {
+        public const int STATUS_COMPLETE_PAYABLE = 1;
+        public const int STATUS_COMPLETE_NONPAYABLE = 2;
+        public const int STATUS_COMPLETE_PAYABLE_NOT_BILLABLE = 3;
+        public const int STATUS_COMPLETE_NONPAYABLE_NOT_BILLABLE = 4;
+
         private IDatabaseConnection db => Locator.Current.GetService<IDatabaseConnection>();
         [PrimaryKey]
         public Guid Id { get; set; }
@@ -166,7 +171,7 @@ namespace IxnoTo.EltaNix.Models.Visits
                 {
                     hasTaskSelected = true;
                 }
-                if (taskCode.Status != TaskCompletionStatuses.None)
+                if (taskCode.Status != VisitTask.Statuses.No)
                 {
                     isValid = true;
                 }

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using IxnoTo.EltaNix.Common;
 using IxnoTo.EltaNix.Common.Messages;
 using IxnoTo.EltaNix.Common.Utilities;
-using IxnoTo.EltaNix.CompatibilityClasses;
 using IxnoTo.EltaNix.Models;
 using IxnoTo.EltaNix.Models.Account;
 using IxnoTo.EltaNix.Models.Clients;
@@ -106,7 +105,7 @@ namespace IxnoTo.EltaNix.Services
                                 {
                                     foreach (var type in objectTypes)
                                     {
-                                        if (type == (int)SyncObjectType.Visit)
+                                        if (type == (int)SyncObjectTypes.Visits)
                                         {
                                             syncVisits = true;
                                         }
@@ -546,8 +545,8 @@ namespace IxnoTo.EltaNix.Services
                                                 {
                                                     switch (oldSchedule.ScheduleStatus)
                                                     {
-                                                        case ScheduleItem.ScheduleStatuses.New:
-                                                        case ScheduleItem.ScheduleStatuses.Returned:
+                                                        case ScheduleItem.ScheduleStatuses.Started:
+                                                        case ScheduleItem.ScheduleStatuses.Completed:
                                                             break;
                                                         default:
                                                             database.Connection.Delete(oldSchedule);
@@ -565,12 +564,11 @@ namespace IxnoTo.EltaNix.Services
                                                 {
                                                     switch (existingSched.ScheduleStatus)
                                                     {
-                                                        case ScheduleItem.ScheduleStatuses.New:
-                                                        case ScheduleItem.ScheduleStatuses.Returned:
+                                                        case ScheduleItem.ScheduleStatuses.Started:
+                                                        case ScheduleItem.ScheduleStatuses.Completed:
                                                             switch (sched.ScheduleStatus)
                                                             {
                                                                 case ScheduleItem.ScheduleStatuses.Scheduled:
-                                                                case ScheduleItem.ScheduleStatuses.Confirmed:
                                                                     if (existingSched.StartedThisDevice)
                                                                     {
                                                                         doSchedClear = false;

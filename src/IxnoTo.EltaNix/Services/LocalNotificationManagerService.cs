@@ -6,9 +6,7 @@ using IxnoTo.EltaNix.Services.LocalNotification;
 using IxnoTo.EltaNix.ViewModels;
 using AndroidX.Core.App;
 using Microsoft.Maui.ApplicationModel;
-using Microsoft.Maui.Platform;
 using Android.Views;
-using Android.Content.Res;
 using Android.App;
 
 namespace IxnoTo.EltaNix.Platforms.Android.Services.LocalNotification;

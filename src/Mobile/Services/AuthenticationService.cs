@@ -115,7 +115,7 @@ namespace IxnoTo.EltaNix.Services
         private void RedirectToLogin()
         {
             var routingService = Locator.Current.GetService<IRoutingService>();
-            routingService.NavigateTo("LoginPage", forceOverride: true).ContinueWith(x =>
+            routingService.NavigateTo("LoginPage", root: true).ContinueWith(x =>
             {
             });
         }

@@ -1,4 +1,3 @@
-using IxnoTo.EltaNix.Services.Web;
 using System.Net.Http.Headers;
 
 namespace IxnoTo.EltaNix.Models.Account

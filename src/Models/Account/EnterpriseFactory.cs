@@ -1,4 +1,3 @@
-using IxnoTo.EltaNix.Models.Assessment;
 using IxnoTo.EltaNix.Services.Database;
 
 namespace IxnoTo.EltaNix.Models.Account

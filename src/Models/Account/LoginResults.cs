@@ -1,7 +1,6 @@
 using IxnoTo.EltaNix.Common.Utilities;
 using IxnoTo.EltaNix.Models.Account;
 using IxnoTo.EltaNix.Services.Database;
-using IxnoTo.EltaNix.Services.Web;
 using Newtonsoft.Json;
 using SQLite;
 using System;
@@ -23,6 +22,8 @@ namespace IxnoTo.EltaNix.Models.Account
             Locked = -4,
             ChangePassword = -5,
             InvalidUnlockCode = -6,
+            Disabled = -7,
+            Deleted = -8,
             Exception = -97,
             LocalCredentialsExpired = -98,
             NotConnected = -99

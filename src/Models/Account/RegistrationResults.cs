@@ -31,6 +31,9 @@ namespace IxnoTo.EltaNix.Models.Account
         public int WorkerUID { get; set; }
         public string? FullName { get; set; }
         public string? Message { get; set; }
+        public string? DomainName { get; set; }
+        public string? UserName { get; set; }
+        public string? Password { get; set; }
 
         public RegistrationStatus Status { get; set; }
 

@@ -1,5 +1,4 @@
 using IxnoTo.EltaNix.Common.Utilities;
-using IxnoTo.EltaNix.Services.Web;
 using Newtonsoft.Json;
 using SQLite;
 using static IxnoTo.EltaNix.Models.Clients.AdmissionCarePlanIntervention;

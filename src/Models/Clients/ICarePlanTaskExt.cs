@@ -26,7 +26,7 @@ namespace IxnoTo.EltaNix.Models.Clients
                 CarePlanTaskNotes = task.Notes
             };
 
-            if (task.Frequency > 0 && task.TaskType == TaskType.Note)
+            if (task.Frequency > 0 && task.TaskType == AdmissionCarePlanTask.TaskTypes.Task)
             {
                 visitTask.CarePlanFrequency = task.FrequencyAmount;
                 visitTask.FrequencyDescription = task.FrequencySummary;
@@ -56,7 +56,7 @@ namespace IxnoTo.EltaNix.Models.Clients
             visitTask.AdmissionCarePlanTaskUID = acpTask?.AdmissionCarePlanTaskUID;
             visitTask.CarePlanTaskNotes = task.Notes;
 
-            if (task.Frequency > 0 && task.TaskType == TaskType.Note)
+            if (task.Frequency > 0 && task.TaskType == AdmissionCarePlanTask.TaskTypes.Task)
             {
                 visitTask.CarePlanFrequency = task.FrequencyAmount;
                 visitTask.FrequencyDescription = task.FrequencySummary;

@@ -1,4 +1,3 @@
-using IxnoTo.EltaNix.Services.Web;
 using System;
 using System.Net.Http;
 

@@ -2,12 +2,8 @@ using IxnoTo.EltaNix.Models.Account;
 using IxnoTo.EltaNix.Security.ViewModels;
 using System;
 using Microsoft.Maui.Controls;
-using IxnoTo.EltaNix.Services.Alert;
-using IxnoTo.EltaNix.Routing.Services.Routing;
 using IxnoTo.EltaNix.Common.Utilities;
 using Microsoft.AppCenter.Analytics;
-using IxnoTo.EltaNix.Services.ServerSync;
-using IxnoTo.EltaNix.Security.Account;
 using IxnoTo.EltaNix.Common;
 
 namespace IxnoTo.EltaNix.ViewModels.Security

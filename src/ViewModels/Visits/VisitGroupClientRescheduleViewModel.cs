@@ -4,7 +4,6 @@ using IxnoTo.EltaNix.Common.Messages;
 using IxnoTo.EltaNix.Common.Utilities;
 using IxnoTo.EltaNix.Models.Visits;
 using IxnoTo.EltaNix.Services;
-using IxnoTo.EltaNix.Services.Alerts;
 using CommunityToolkit.Mvvm.Messaging;
 
 namespace IxnoTo.EltaNix.ViewModels.Visits

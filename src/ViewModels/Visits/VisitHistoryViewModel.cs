@@ -6,6 +6,7 @@ using IxnoTo.EltaNix.Models.Visits;
 
 namespace IxnoTo.EltaNix.ViewModels.Visits
 {
+    using Common = IxnoTo.EltaNix.Common;
     [QueryProperty("PageType", "PageType")]
     public class VisitHistoryViewModel : BaseViewModel
     {

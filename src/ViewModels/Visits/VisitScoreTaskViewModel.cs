@@ -77,7 +77,7 @@ namespace IxnoTo.EltaNix.ViewModels.Visits
             }
 
             Scores.ToList().ForEach(s => getScoreEntity(s.VisitTaskScoreID)?.Pipe(s.UpdateEntity));
-            VisitTask.Status = Scores.Any() ? VisitTask.Statuses.InProgress : VisitTask.Statuses.NotStarted;
+            VisitTask.Status = Scores.Any() ? VisitTask.Statuses.Yes : VisitTask.Statuses.No;
             VisitTaskFactory.InsertOrUpdate(VisitTask);
             WeakReferenceMessenger.Default.Send(new VisitTaskScoreSavedMessage(VisitTask));
             ScoreLabelVM?.Refresh();

@@ -1,5 +1,4 @@
 using IxnoTo.EltaNix.ViewModels.Diagnostics;
-using CommunityToolkit.Maui.Core.Extensions;
 using Microsoft.Maui.Controls.Maps;
 using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Maps;

@@ -1,4 +1,3 @@
-using IxnoTo.EltaNix.ViewModels.Messages;
 using Microsoft.Maui.Controls;
 
 namespace IxnoTo.EltaNix.Views.Messages;

@@ -454,9 +454,9 @@ namespace IxnoTo.EltaNix.Views.Visits
             var stack = new VerticalStackLayout();
             stack.Add(MakeTaskLabelAndAction(checkbox));
 
-            if (_VisitDetailViewModel.AdmissionCarePlan?.TaskNoteRequirement != TaskNoteRequirementOptions.None)
+            if (_VisitDetailViewModel.AdmissionCarePlan?.TaskNoteRequirement != TaskNoteRequirementOptions.NotAvailable)
             {
-                _VisitTask.TaskNoteRequirement = _VisitDetailViewModel.AdmissionCarePlan?.TaskNoteRequirement ?? TaskNoteRequirementOptions.None;
+                _VisitTask.TaskNoteRequirement = _VisitDetailViewModel.AdmissionCarePlan?.TaskNoteRequirement ?? TaskNoteRequirementOptions.NotAvailable;
 
                 var noteLabelGroup = new Label
                 {

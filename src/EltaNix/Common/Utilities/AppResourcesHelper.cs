@@ -1,6 +1,4 @@
-using IxnoTo.EltaNix.Resources.Styles.IconStyles;
 using Microsoft.Maui.Controls;
-using IxnoTo.EltaNix.Resources.Styles;
 
 namespace IxnoTo.EltaNix.Common.Utilities;
 

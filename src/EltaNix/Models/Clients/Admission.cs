@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using IxnoTo.EltaNix.Services.Database;
-using IxnoTo.Subsystem.Model.Data;
 using Newtonsoft.Json;
 using SQLite;
 using Splat;
@@ -156,7 +155,7 @@ namespace IxnoTo.EltaNix.Models.Clients
                 {
                     foreach (var employment in employmentList)
                     {
-                        if (employment.ClientUID == this.ClientUID && employment.Status == (int)EmploymentStatus.Active)
+                        if (employment.ClientUID == this.ClientUID && employment.Status == Employment.EmploymentStatus.Active)
                         {
                             isAuthorized = true;
                             break;

@@ -4,6 +4,7 @@ using IxnoTo.EltaNix.Services;
 using System;
 using System.Collections.Generic;
 using IxnoTo.EltaNix.Common.Utilities;
+using Splat;
 
 namespace IxnoTo.EltaNix.Models.Clients
 {

@@ -1,5 +1,4 @@
 using IxnoTo.EltaNix.Common.Extensions;
-using IxnoTo.EltaNix.Models.Admissions;
 using IxnoTo.EltaNix.Services;
 using IxnoTo.EltaNix.Services.Database;
 using IxnoTo.EltaNix.Views.Common;

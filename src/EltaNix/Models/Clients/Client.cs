@@ -364,7 +364,7 @@ public class Client : INotifyPropertyChanged
 				if (AuthorizationStatus != null)
 				{
 					var info = AuthorizationStatus.GetLowestHoursInformation(false);
-					if (info != null && info.LowestHoursType != AuthorizationCheckStatus.LowestHoursType.None && info.Hours < 4)
+					if (info != null && info.LowestHoursType != AuthorizationCheckStatus.LowestHours.None && info.Hours < 4)
 					{
 						// less than 4 hours remaining 
 						hoursToEnd = false;

@@ -42,11 +42,11 @@ namespace IxnoTo.EltaNix.Models.Visits
                     switch (v.EVVState)
                     {
 
-                        case Visit.EVVStates.Ready:
-                        case Visit.EVVStates.Active:
+                        case Visit.EVVStates.Started:
+                        case Visit.EVVStates.Ending:
                         case Visit.EVVStates.PendingClientSignature:
                         case Visit.EVVStates.PendingWorkerSignature:
-                        case Visit.EVVStates.Complete:
+                        case Visit.EVVStates.Completed:
                             visits.Add(v);
                             break;
                     }
@@ -86,8 +86,8 @@ namespace IxnoTo.EltaNix.Models.Visits
                     switch (v.EVVState)
                     {
 
-                        case Visit.EVVStates.Ready:
-                        case Visit.EVVStates.Active:
+                        case Visit.EVVStates.Started:
+                        case Visit.EVVStates.Ending:
                             visit = v;
                             break;
 

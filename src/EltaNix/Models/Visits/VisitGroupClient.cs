@@ -156,7 +156,7 @@ namespace IxnoTo.EltaNix.Models.Visits
                         thereIsAtleastOnsTask = true;
                     }
 
-                    if (t.Status != TaskStatus.NotSelected)
+                    if (t.Status != VisitTask.Statuses.No)
                     {
                         thereIsAtLeastOneTaskDone = true;
                     }

@@ -1,9 +1,7 @@
 using IxnoTo.EltaNix.Common;
 using IxnoTo.EltaNix.Common.Utilities;
 using IxnoTo.EltaNix.Models.Scheduling;
-using IxnoTo.EltaNix.Security.Account;
 using IxnoTo.EltaNix.Services;
-using IxnoTo.EltaNix.Services.ServerSync;
 using Plugin.Fingerprint;
 using System;
 using System.Collections.Generic;
@@ -140,7 +138,7 @@ namespace IxnoTo.EltaNix.ViewModels.Schedules
                     if (retval.IsSuccess)
                     {
                         await AlertService.ShowMessageBox("This visit has been assigned to you.", "Assign Visit");
-                        _ = ServerSyncService.ScheduleSync(AuthenticationService.CurrentUser.UserUID, AuthenticationService.CurrentUser.SyncID, null, HttpClient, Database, AnalyticsService);
+                        ServerSyncService.ScheduleSync(AuthenticationService.CurrentUser.UserUID, AuthenticationService.CurrentUser.SyncID, null, HttpClient, Database, AnalyticsService);
                     }
                     else
                     {

@@ -8,11 +8,7 @@ namespace IxnoTo.EltaNix.ViewModels.Visits
     using IxnoTo.EltaNix.Common.Utilities;
     using IxnoTo.EltaNix.Models;
     using IxnoTo.EltaNix.Models.Clients;
-    using IxnoTo.EltaNix.Routing.Services.Routing;
-    using IxnoTo.EltaNix.Security.Account;
     using IxnoTo.EltaNix.Security.ViewModels;
-    using IxnoTo.EltaNix.Services.ServerSync;
-    using IxnoTo.EltaNix.Services.Visit;
 
     public class VisitSelectionBaseViewModel : BaseViewModel
     {

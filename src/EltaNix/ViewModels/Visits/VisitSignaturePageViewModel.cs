@@ -3,15 +3,11 @@ using System.IO;
 using System.Windows.Input;
 using IxnoTo.EltaNix.Common.Utilities;
 using IxnoTo.EltaNix.Models.Visits;
-using IxnoTo.EltaNix.Routing.Services.Routing;
-using IxnoTo.EltaNix.Services.Alert;
-using IxnoTo.EltaNix.Services.Visit;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics.Platform;
 
 namespace IxnoTo.EltaNix.ViewModels.Visits
 {
-    using IxnoTo.EltaNix.Security.Account;
 
     [QueryProperty("VisitID", "VisitID")]
     public class VisitSignaturePageViewModel : BaseViewModel<Visit>
@@ -178,7 +174,7 @@ namespace IxnoTo.EltaNix.ViewModels.Visits
         internal void CloseView()
         {
             _EditModel = null;
-            RoutingService.NavigateTo($"{RoutingPage.VisitDetailPage}?VisitID={_Visit.Id}", true);
+            RoutingService.NavigateTo($"{IxnoTo.EltaNix.Common.Constants.PageItems.VisitDetailPage}?VisitID={_Visit.Id}", true);
         }
 
         public ICommand ToggleEditingCommand => new Command(() =>

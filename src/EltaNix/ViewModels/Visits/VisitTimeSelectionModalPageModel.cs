@@ -1,6 +1,4 @@
 using IxnoTo.EltaNix.Models.Visits;
-using IxnoTo.EltaNix.Security.Account;
-using IxnoTo.EltaNix.Services.Visit;
 
 namespace IxnoTo.EltaNix.ViewModels.Visits
 {

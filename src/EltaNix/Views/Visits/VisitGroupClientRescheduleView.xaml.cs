@@ -1,7 +1,6 @@
 using IxnoTo.EltaNix.Models;
 using IxnoTo.EltaNix.ViewModels.Visits;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Layouts;
 using static Microsoft.Maui.Controls.Grid;
 
 namespace IxnoTo.EltaNix.Views.Visits

@@ -351,7 +351,7 @@ namespace IxnoTo.EltaNix.Services
                         }
                     }
 
-                    result.Password = model.Password;
+                    result.Password = model.Password1;
                     result.DomainName = model.DomainName;
                     result.UserName = model.UserName;
                 }

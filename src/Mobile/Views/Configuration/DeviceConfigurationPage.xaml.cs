@@ -1,7 +1,6 @@
 namespace IxnoTo.EltaNix.Views.Configuration;
 
 using System;
-using IxnoTo.EltaNix.Controls;
 using IxnoTo.EltaNix.ViewModels.Configuration;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;

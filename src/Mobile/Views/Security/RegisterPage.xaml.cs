@@ -8,7 +8,6 @@ using Telerik.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui;
-using Microsoft.Maui.Controls.Internals;
 namespace IxnoTo.EltaNix.Views.Security
 {
   public partial class RegisterPage : ContentPage

@@ -292,7 +292,7 @@ namespace IxnoTo.EltaNix.ViewModels.Diagnostics
             var locationTaskCompletionSource = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             MainThread.InvokeOnMainThreadAsync(async () =>
             {
-                locationTaskCompletionSource.SetResult(await LocationService.IsLocationEnabled());
+                locationTaskCompletionSource.SetResult(await LocationService.IsLocationEnabled(CancellationToken.None));
             });
 
             return locationTaskCompletionSource.Task;
@@ -305,7 +305,7 @@ namespace IxnoTo.EltaNix.ViewModels.Diagnostics
             var locationTaskCompletionSource = new TaskCompletionSource<GeoCoords>(TaskCreationOptions.RunContinuationsAsynchronously);
             MainThread.InvokeOnMainThreadAsync(async () =>
             {
-                locationTaskCompletionSource.SetResult(await LocationService.GetGeoCoordinatesAsync());
+                locationTaskCompletionSource.SetResult(await LocationService.GetGeoCoordinatesAsync(false, 0, 0, 0, CancellationToken.None));
             });
 
             return locationTaskCompletionSource.Task;
@@ -319,7 +319,7 @@ namespace IxnoTo.EltaNix.ViewModels.Diagnostics
             try
             {
                 AscendURL = SystemConfiguration.GetURIEndPoint;
-                ConnectionTestResults ctr = await AuthenticationService.TestConnection();
+                ConnectionTestResults ctr = await AuthenticationService.TestConnection(CancellationToken.None);
                 switch (ctr.Status)
                 {
                     case ConnectionTestResults.ConnectionTestStatus.Success:

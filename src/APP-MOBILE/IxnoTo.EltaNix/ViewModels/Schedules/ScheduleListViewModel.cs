@@ -1,11 +1,9 @@
-using IxnoTo.EltaNix.Common.Services;
 using IxnoTo.EltaNix.Common;
 using IxnoTo.EltaNix.Common.Utilities;
 using IxnoTo.EltaNix.Services;
 using Splat;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using IxnoTo.EltaNix.Models.MainMenu;
 using IxnoTo.EltaNix.Models.Visits;
 using IxnoTo.EltaNix.Models.Scheduling;
 using IxnoTo.EltaNix.Models.Account;
@@ -81,7 +79,7 @@ namespace IxnoTo.EltaNix.ViewModels.Schedules
             {
                 if (AuthenticationService.CurrentUser != null)
                 {
-                    _CurrentVisit = VisitFactory.GetCurrentVisit(Database, AuthenticationService.CurrentUser.WorkerUID, AuthenticationService.CurrentUser.EnterpriseUID);
+                    _CurrentVisit = VisitFactory.GetCurrentVisit(Database, AuthenticationService.CurrentUser.WorkerUID, AuthenticationService.CurrentUser.EnterpriseUID, false);
                     User user = await Task.Run(() => { return UserFactory.GetForSyncID(Database, AuthenticationService.CurrentUser.SyncID); });
                     MobileSupport enterprise = MobileSupportFactory.GetForEnterprise(Database, user.EnterpriseUID);
                     if (enterprise!= null)

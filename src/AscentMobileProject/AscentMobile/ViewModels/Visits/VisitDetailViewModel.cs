@@ -22,13 +22,8 @@ using IxnoTo.EltaNix.Services;
 using IxnoTo.EltaNix.Services.Location;
 using Microsoft.Maui.Controls;
 using Splat;
-using IxnoTo.EltaNix.Services.Alerts;
-using IxnoTo.EltaNix.Services.Authentication;
 using IxnoTo.EltaNix.Services.Routing;
-using IxnoTo.EltaNix.ViewModels.Scheduling;
-using IxnoTo.EltaNix.ViewModels.Scheduling.Visits;
 using IxnoTo.EltaNix.Views.Visits;
-using TaskSelectionListViewModel = IxnoTo.EltaNix.ViewModels.Visits.TaskSelectionListViewModel;
 using Task = System.Threading.Tasks.Task;
 
 namespace IxnoTo.EltaNix.ViewModels.Visits;
@@ -1407,7 +1402,7 @@ public class VisitDetailViewModel : BaseViewModel<Guid>, IVisitDetailViewModel
                 _Visit.CurrentVersion++;
                 VisitService.SaveVisit(_Visit);
                 VisitService.ClearCurrentVisit();
-                RoutingService.NavigateTo("MainPage", isRoot: true);
+                RoutingService.NavigateTo("MainPage", root: true);
                 LocalNotificationManagerService.CancelPendingNotificationsForVisitId(_VisitID);
             }
         });
@@ -1807,7 +1802,7 @@ public class VisitDetailViewModel : BaseViewModel<Guid>, IVisitDetailViewModel
                     else
                     {
 
-                        if (_Visit.ExceptionType != Visit.ExceptionTypes.NotException)
+                        if (_Visit.ExceptionType != Visit.EVVExceptionTypes.None)
                         {
                             ShowExceptionTypes = true;
                         }
@@ -1842,7 +1837,7 @@ public class VisitDetailViewModel : BaseViewModel<Guid>, IVisitDetailViewModel
         {
             IsRunning = false;
             AlertService.ShowMessageBox("The visit has been completed", "Visit");
-            RoutingService.NavigateTo("MainPage", isRoot: true);
+            RoutingService.NavigateTo("MainPage", root: true);
         }
         );
     }
@@ -2272,7 +2267,7 @@ public class VisitDetailViewModel : BaseViewModel<Guid>, IVisitDetailViewModel
                 retval = false;
                 foreach (var item in _Visit.TaskCodes)
                 {
-                    if(item.Status != VisitTask.Statuses.Incomplete)
+                    if(item.Status != VisitTask.Statuses.No)
                     {
                         retval = true;
                         break;

@@ -470,7 +470,7 @@ namespace IxnoTo.EltaNix.Models.Clients
                         Common.Utilities.AuthorizationCheckStatus.LowestHoursInformation info = AuthorizationStatus.GetLowestHoursInformation(false);
                         if (info != null)
                         {
-                            if (info.LowestHoursType != AuthorizationSummary.UnitTypes.None)
+                            if (info.LowestHoursType != Common.Utilities.AuthorizationCheckStatus.LowestHours.None)
                             {
                                 if (info.Hours < 4)
                                 {

@@ -30,9 +30,9 @@ namespace IxnoTo.EltaNix.Models.Clients
 
                 switch (serverVersion.CarePlanType)
                 {
-                    case CarePlanTypes.Vna:
-                    case CarePlanTypes.Therapy:
-                    case CarePlanTypes.OTPT:
+                    case CarePlanTypes.GoalsOutcomes:
+                    case CarePlanTypes.OutcomesInterventions:
+                    case CarePlanTypes.ISP:
                         AdmissionCarePlanGoalFactory.UpdateAdmissionCarePlanGoalsFromServer(serverVersion);
                         break;
                 }
@@ -60,9 +60,9 @@ namespace IxnoTo.EltaNix.Models.Clients
 
                 switch (serverVersion.CarePlanType)
                 {
-                    case CarePlanTypes.Vna:
-                    case CarePlanTypes.Therapy:
-                    case CarePlanTypes.OTPT:
+                    case CarePlanTypes.GoalsOutcomes:
+                    case CarePlanTypes.OutcomesInterventions:
+                    case CarePlanTypes.ISP:
                         AdmissionCarePlanGoalFactory.UpdateAdmissionCarePlanGoalsFromServer(serverVersion);
                         break;
                 }
@@ -152,9 +152,9 @@ namespace IxnoTo.EltaNix.Models.Clients
 
 			switch(admissionCarePlan.CarePlanType)
 			{
-				case CarePlanTypes.Vna:
-				case CarePlanTypes.Therapy:
-				case CarePlanTypes.OTPT:
+				case CarePlanTypes.GoalsOutcomes:
+				case CarePlanTypes.OutcomesInterventions:
+				case CarePlanTypes.ISP:
 					foreach(AdmissionCarePlanGoal g in admissionCarePlan.Goals)
 					{
 						database.Connection.Delete(g);

@@ -53,19 +53,19 @@ namespace IxnoTo.EltaNix.Models.Clients
 				string val = "";
 				switch (TimePeriod)
 				{
-					case IxnoTo.EltaNix.Common.Utilities.AuthorizationSummary.TimePeriods.Day:
+					case IxnoTo.EltaNix.Models.Clients.AuthorizationSummary.TimePeriods.Day:
 						val = "DY";
 						break;
-					case IxnoTo.EltaNix.Common.Utilities.AuthorizationSummary.TimePeriods.Hour:
+					case IxnoTo.EltaNix.Models.Clients.AuthorizationSummary.TimePeriods.Hour:
 						val = "HR";
 						break;
-					case IxnoTo.EltaNix.Common.Utilities.AuthorizationSummary.TimePeriods.Month:
+					case IxnoTo.EltaNix.Models.Clients.AuthorizationSummary.TimePeriods.Month:
 						val = "MO";
 						break;
-					case IxnoTo.EltaNix.Common.Utilities.AuthorizationSummary.TimePeriods.Visit:
+					case IxnoTo.EltaNix.Models.Clients.AuthorizationSummary.TimePeriods.Visit:
 						val = "V";
 						break;
-					case IxnoTo.EltaNix.Common.Utilities.AuthorizationSummary.TimePeriods.Week:
+					case IxnoTo.EltaNix.Models.Clients.AuthorizationSummary.TimePeriods.Week:
 						val = "WK";
 						break;
 				}
@@ -81,13 +81,13 @@ namespace IxnoTo.EltaNix.Models.Clients
 				string val = "";
 				switch (FrequencyUOM)
 				{
-					case IxnoTo.EltaNix.Common.Utilities.AuthorizationSummary.UnitTypes.BillingUnit:
+					case IxnoTo.EltaNix.Models.Clients.AuthorizationSummary.UnitTypes.BillingUnit:
 						val = "Billing Unit(s)";
 						break;
-					case IxnoTo.EltaNix.Common.Utilities.AuthorizationSummary.UnitTypes.Occurrence:
+					case IxnoTo.EltaNix.Models.Clients.AuthorizationSummary.UnitTypes.Occurrence:
 						val = "Occurrence(s)";
 						break;
-					case IxnoTo.EltaNix.Common.Utilities.AuthorizationSummary.UnitTypes.Hours:
+					case IxnoTo.EltaNix.Models.Clients.AuthorizationSummary.UnitTypes.Hours:
 						val = "Hour(s)";
 						break;
 				}
@@ -104,13 +104,13 @@ namespace IxnoTo.EltaNix.Models.Clients
 				string val = "";
 				switch (FrequencyUOM)
 				{
-					case IxnoTo.EltaNix.Common.Utilities.AuthorizationSummary.UnitTypes.BillingUnit:
+					case IxnoTo.EltaNix.Models.Clients.AuthorizationSummary.UnitTypes.BillingUnit:
 						val = "BU";
 						break;
-					case IxnoTo.EltaNix.Common.Utilities.AuthorizationSummary.UnitTypes.Occurrence:
+					case IxnoTo.EltaNix.Models.Clients.AuthorizationSummary.UnitTypes.Occurrence:
 						val = "x";
 						break;
-					case IxnoTo.EltaNix.Common.Utilities.AuthorizationSummary.UnitTypes.Hours:
+					case IxnoTo.EltaNix.Models.Clients.AuthorizationSummary.UnitTypes.Hours:
 						val = "HR";
 						break;
 				}

@@ -2,7 +2,6 @@ using IxnoTo.EltaNix.Models;
 using IxnoTo.EltaNix.Models.Clients;
 using IxnoTo.EltaNix.Services;
 using IxnoTo.EltaNix.Services.Database;
-using IxnoTo.EltaNix.Repository;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,6 +1,5 @@
 using IxnoTo.EltaNix.Common.Utilities;
 using IxnoTo.EltaNix.Services.Database;
-using IxnoTo.EltaNix.Services.DataSync;
 using SQLite;
 
 namespace IxnoTo.EltaNix.Models.Visits

@@ -3,7 +3,6 @@ using IxnoTo.EltaNix.Security.ViewModels;
 using IxnoTo.EltaNix.Services;
 using IxnoTo.EltaNix.Common.Utilities;
 using System.Threading;
-using IxnoTo.EltaNix.Common.Models.System;
 using System.Runtime.Versioning;
 using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;

@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using IxnoTo.EltaNix.Common.Abstractions;
 using IxnoTo.EltaNix.Common.Utilities;
 using IxnoTo.EltaNix.Models.Visits;
 using IxnoTo.EltaNix.ViewModels;

@@ -9,7 +9,6 @@ using IxnoTo.EltaNix.Common;
 using IxnoTo.EltaNix.Common.Utilities;
 using IxnoTo.EltaNix.Models.Account;
 using IxnoTo.EltaNix.Models.Clients;
-using IxnoTo.EltaNix.Services.Account;
 using IxnoTo.EltaNix.Services.Location;
 using IxnoTo.EltaNix.Services.Routing;
 using Microsoft.Maui.Controls;
@@ -239,7 +238,7 @@ namespace IxnoTo.EltaNix.ViewModels.Visits
 			}
 			catch (Exception ex)
             {
-				Common.Utilities.ExceptionHandler.TrackError(ex);
+				IxnoTo.EltaNix.Common.Utilities.ExceptionHandler.TrackError(ex);
             }
         }
 
@@ -291,8 +290,8 @@ namespace IxnoTo.EltaNix.ViewModels.Visits
                         if (address.HasGeoLocation == true)
                         {
                             tempDistance = LocationHelper.GetDistanceInFeet(
-                                new Microsoft.Maui.Devices.Sensors.Location((double)(address.Latitude ?? 0),
-                                        (double)(address.Longitude??0)),
+                                new Microsoft.Maui.Devices.Sensors.Location((double)address.Latitude,
+                                        (double)address.Longitude),
                                 new Microsoft.Maui.Devices.Sensors.Location(coordinates.Latitude,  coordinates.Longitude)
                             );
 

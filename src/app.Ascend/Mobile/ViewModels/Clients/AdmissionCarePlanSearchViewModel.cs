@@ -121,7 +121,7 @@ namespace IxnoTo.EltaNix.ViewModels.Clients
 				}
 				catch (Exception ex)
 				{
-					Utilities.ExceptionHandler.TrackError(ex);
+					ExceptionHandler.TrackError(ex);
 				}
 				CarePlans = tempList;
 				OnPropertyChanged(nameof(CarePlans));

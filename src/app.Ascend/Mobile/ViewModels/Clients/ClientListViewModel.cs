@@ -37,7 +37,7 @@ namespace IxnoTo.EltaNix.ViewModels.Clients
 			}
 			catch (Exception ex)
 			{
-				Utilities.ExceptionHandler.TrackError(ex);
+				ExceptionHandler.TrackError(ex);
 			}
 
 			this.Clients = tempList;
@@ -60,7 +60,7 @@ namespace IxnoTo.EltaNix.ViewModels.Clients
 			}
 			catch (Exception ex)
 			{
-				Utilities.ExceptionHandler.TrackError(ex);
+				ExceptionHandler.TrackError(ex);
 				IsBusy = false;
 			}
 			finally

@@ -1,6 +1,7 @@
 using IxnoTo.EltaNix.Services;
 using IxnoTo.EltaNix.Common;
 using IxnoTo.EltaNix.Common.Utilities;
+using Splat;
 using IxnoTo.EltaNix.Models.Clients;
 using System;
 using System.Collections.Generic;
@@ -102,7 +103,7 @@ namespace IxnoTo.EltaNix.ViewModels.Clients
 				}
 				catch (Exception ex)
 				{
-					Utilities.ExceptionHandler.TrackError(ex);
+					ExceptionHandler.TrackError(ex);
 				}
 
 				Clients = tempList;

@@ -138,13 +138,13 @@ namespace IxnoTo.EltaNix.ViewModels.Common
 					}
 					catch (Exception ex)
                     {
-						Utilities.ExceptionHandler.TrackError(ex);
+						IxnoTo.EltaNix.Common.Utilities.ExceptionHandler.TrackError(ex);
 					}
 				});
 			}
 			catch (Exception ex)
 			{
-				Utilities.ExceptionHandler.TrackError(ex);
+				IxnoTo.EltaNix.Common.Utilities.ExceptionHandler.TrackError(ex);
 			}
 			
 		}

@@ -82,7 +82,7 @@ namespace IxnoTo.EltaNix.ViewModels.Configuration
             }
             catch (Exception ex)
             {
-				Utilities.ExceptionHandler.TrackError(ex);
+				ExceptionHandler.TrackError(ex);
             }
 
         }
