@@ -1,5 +1,7 @@
+using AgencyServer;
 using Host;
 using IxnoTo.EltaNix.Services.Database;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.Maui.Devices.Sensors;
 using Plugin.Fingerprint;
 using Splat;
@@ -9,15 +11,23 @@ using Splat;
 namespace IxnoTo.EltaNix.Tests
 {
     /// <summary>
-    /// Starts the app as the phone's stand-in does, on a fresh data folder, with the GPS off and no fingerprint reader.
+    /// Starts the agency server's stand-in on the URL of appsettings.json, then the app as the phone's stand-in
+    /// does, on a fresh data folder, with the GPS off and no fingerprint reader.
     /// </summary>
     public abstract class AppTest : IDisposable
     {
+        protected const string Domain = "ascend";
+        protected const string UserName = "jsmith";
+        protected const string Password = "Care2024!";
+
         protected readonly Phone Phone = new Phone();
         protected readonly string DataDirectory = Directory.CreateTempSubdirectory("ascend-test-").FullName;
+        protected readonly StringWriter ServerLog = new StringWriter();
+        protected WebApplication Server;
 
         protected AppTest()
         {
+            StartServer();
             Geolocation.Current = null;
             CrossFingerprint.Current = new DeviceFingerprint();
             Microsoft.Maui.Storage.Preferences.Clear();
@@ -25,18 +35,46 @@ namespace IxnoTo.EltaNix.Tests
             Phone.Start(DataDirectory);
         }
 
+        protected Store Store => ServerApp.StoreOf(Server);
+
         protected static Shell Shell => Phone.Shell;
 
         protected static string Route => Shell.CurrentState.Location;
 
         protected static IDatabaseConnection Database => Locator.Current.GetService<IDatabaseConnection>();
 
+        protected static T ViewModel<T>() => (T)Phone.ViewModel;
+
         protected string Run(string line) => Phone.Run(line);
 
-        protected static T ViewModel<T>() => (T)Host.Phone.ViewModel;
+        protected void StartServer()
+        {
+            Server = ServerApp.Create(ServerApp.DefaultUrl, ServerLog);
+            Server.StartAsync().GetAwaiter().GetResult();
+        }
+
+        protected void StopServer()
+        {
+            Server.StopAsync().GetAwaiter().GetResult();
+            ((IAsyncDisposable)Server).DisposeAsync().AsTask().GetAwaiter().GetResult();
+            Server = null;
+        }
+
+        /// <summary>Logs in on the login page as a user would, and lets the first sync finish.</summary>
+        protected string Login(string userName = UserName, string password = Password)
+        {
+            Run($"set Credentials.DomainName {Domain}");
+            Run($"set Credentials.UserName {userName}");
+            Run($"set Credentials.Password {password}");
+            return Run("tap cmdLogin_Clicked");
+        }
 
         public virtual void Dispose()
         {
+            if (Server != null)
+            {
+                StopServer();
+            }
             Database.Dispose();
         }
     }
