@@ -36,6 +36,13 @@ namespace Host
                 Microsoft.Maui.Storage.FileSystem.AppDataDirectory = dataDirectory;
             }
             ListenToHttp();
+            Microsoft.Maui.Device.Shown += text =>
+            {
+                lock (Lines)
+                {
+                    Lines.Add(text);
+                }
+            };
             ThreadPool.GetAvailableThreads(out var available, out _);
             ThreadPool.GetMaxThreads(out var max, out _);
             _Baseline = max - available;
@@ -45,12 +52,13 @@ namespace Host
             Settle();
         }
 
-        /// <summary>Carries out one command line and returns what the phone shows.</summary>
+        /// <summary>Every line the phone has shown (alerts, snackbars, launches, notifications), in order.</summary>
+        public List<string> Lines { get; } = new List<string>();
+
+        /// <summary>Carries out one command line and returns its result.</summary>
         public string Run(string line)
         {
             var output = new StringBuilder();
-            void Shown(string text) => output.AppendLine(text);
-            Microsoft.Maui.Device.Shown += Shown;
             try
             {
                 var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
@@ -100,10 +108,6 @@ namespace Host
             {
                 Settle();
                 return output.Append($"error: {(ex is TargetInvocationException tie ? tie.InnerException : ex).Message}").ToString();
-            }
-            finally
-            {
-                Microsoft.Maui.Device.Shown -= Shown;
             }
         }
 
@@ -252,7 +256,19 @@ namespace Host
             }
             var property = target.GetType().GetProperty(parts[^1], BindingFlags.Public | BindingFlags.Instance)
                 ?? throw new ArgumentException($"no property {parts[^1]} on {target.GetType().Name}");
-            property.SetValue(target, value == null || value == "null" ? null : Convert(value, property.PropertyType));
+            var converter = System.ComponentModel.TypeDescriptor.GetConverter(property.PropertyType);
+            var viewModelValue = value != null && !converter.CanConvertFrom(typeof(string)) && property.PropertyType != typeof(object);
+            property.SetValue(target, value == null || value == "null" ? null : value == "\"\"" ? "" : viewModelValue ? Resolve(ViewModel, value) : Convert(value, property.PropertyType));
+        }
+
+        /// <summary>An object of the view model named by a path, e.g. AssignmentTypes[0].</summary>
+        private static object Resolve(object target, string path)
+        {
+            foreach (var part in path.Split('.'))
+            {
+                target = Get(target, part);
+            }
+            return target;
         }
 
         private static object Get(object target, string part)

@@ -41,9 +41,11 @@ namespace IxnoTo.EltaNix.Tests
 
         protected static string Route => Shell.CurrentState.Location;
 
-        protected static IDatabaseConnection Database => Locator.Current.GetService<IDatabaseConnection>();
+        protected static IDatabaseConnection Database => Splat.Locator.Current.GetService<IDatabaseConnection>();
 
         protected static T ViewModel<T>() => (T)Phone.ViewModel;
+
+        protected static T Locator<T>() => Splat.Locator.Current.GetService<T>();
 
         protected string Run(string line) => Phone.Run(line);
 
