@@ -171,6 +171,11 @@ namespace Host
                 var property = target?.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
                 if (property?.GetValue(target) is ICommand command)
                 {
+                    var controls = Descendants(page).Where(e => (e as Button)?.Command == command || (e as ImageButton)?.Command == command).ToList();
+                    if (controls.Count > 0 && !controls.Any(Usable))
+                    {
+                        throw new InvalidOperationException($"the control for {name} is disabled or hidden");
+                    }
                     var parameter = argument == null ? null : Convert(argument, CommandParameterType(command));
                     if (command.CanExecute(parameter))
                     {
@@ -198,6 +203,26 @@ namespace Host
                 : argsType == typeof(TappedEventArgs) ? new TappedEventArgs(argument)
                 : Activator.CreateInstance(argsType, true);
             handler.Invoke(page, new[] { sender ?? page, args });
+        }
+
+        private static IEnumerable<Element> Descendants(Element element) =>
+            element == null ? Enumerable.Empty<Element>() : element.LogicalChildren.SelectMany(c => new[] { c }.Concat(Descendants(c)));
+
+        /// <summary>A control the user can reach: enabled, and shown with everything around it.</summary>
+        private static bool Usable(Element element)
+        {
+            if (element is VisualElement v && !v.IsEnabled)
+            {
+                return false;
+            }
+            for (var e = element; e != null && e is not Page; e = e.Parent)
+            {
+                if (e is VisualElement visual && !visual.IsVisible)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         /// <summary>The element of the page whose event the handler is wired to.</summary>

@@ -210,7 +210,7 @@ namespace Microsoft.Maui.Controls
             Adopt(value);
         }
 
-        internal IReadOnlyList<Element> LogicalChildren
+        public IReadOnlyList<Element> LogicalChildren
         {
             get
             {
