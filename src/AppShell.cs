@@ -40,6 +40,7 @@ namespace IxnoTo.EltaNix
             Routing.RegisterRoute(nameof(RegisterPage), typeof(RegisterPage));
             Routing.RegisterRoute(nameof(PasswordRecoveryPage), typeof(PasswordRecoveryPage));
             Routing.RegisterRoute(nameof(DiagnosticPage), typeof(DiagnosticPage));
+            Routing.RegisterRoute(nameof(EnableBiometricAuthenticationPage), typeof(EnableBiometricAuthenticationPage));
             Routing.RegisterRoute(nameof(DeviceConfigurationPage), typeof(DeviceConfigurationPage));
             Routing.RegisterRoute(nameof(ClientDetailPage), typeof(ClientDetailPage));
             Routing.RegisterRoute(nameof(VisitDetailPage), typeof(VisitDetailPage));

@@ -43,9 +43,12 @@ namespace Host
                     Lines.Add(text);
                 }
             };
-            ThreadPool.GetAvailableThreads(out var available, out _);
-            ThreadPool.GetMaxThreads(out var max, out _);
-            _Baseline = max - available;
+            _Baseline = int.MaxValue;
+            for (int i = 0; i < 10; i++)
+            {
+                _Baseline = Math.Min(_Baseline, Busy());
+                Thread.Sleep(20);
+            }
             new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate();
             _Activity = new MainActivity();
             _Activity.OnCreate(null);
@@ -119,12 +122,17 @@ namespace Host
             Thread.Sleep(50);
             while (quiet < 4 && watch.Elapsed.TotalSeconds < timeoutSeconds)
             {
-                ThreadPool.GetAvailableThreads(out var available, out _);
-                ThreadPool.GetMaxThreads(out var max, out _);
-                var busy = max - available > _Baseline || ThreadPool.PendingWorkItemCount > 0 || Volatile.Read(ref _HttpInFlight) > 0 || Definitions.IsSyncing;
+                var busy = Busy() > _Baseline || ThreadPool.PendingWorkItemCount > 0 || Volatile.Read(ref _HttpInFlight) > 0 || Definitions.IsSyncing;
                 quiet = busy ? 0 : quiet + 1;
                 Thread.Sleep(50);
             }
+        }
+
+        private static int Busy()
+        {
+            ThreadPool.GetAvailableThreads(out var available, out _);
+            ThreadPool.GetMaxThreads(out var max, out _);
+            return max - available;
         }
 
         private static void ListenToHttp()
@@ -171,7 +179,7 @@ namespace Host
                 var property = target?.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
                 if (property?.GetValue(target) is ICommand command)
                 {
-                    var controls = Descendants(page).Where(e => (e as Button)?.Command == command || (e as ImageButton)?.Command == command).ToList();
+                    var controls = Descendants(page).Where(e => (e as Button)?.Command == command || (e as ImageButton)?.Command == command || (e as TapGestureRecognizer)?.Command == command).ToList();
                     if (controls.Count > 0 && !controls.Any(Usable))
                     {
                         throw new InvalidOperationException($"the control for {name} is disabled or hidden");

@@ -309,9 +309,16 @@ namespace Microsoft.Maui.Controls
 
     public class TapGestureRecognizer : Element, IGestureRecognizer
     {
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TapGestureRecognizer));
+
         public event EventHandler<TappedEventArgs> Tapped;
 
-        public ICommand Command { get; set; }
+        public ICommand Command
+        {
+            get => (ICommand)GetValue(CommandProperty);
+            set => SetValue(CommandProperty, value);
+        }
+
         public object CommandParameter { get; set; }
         public int NumberOfTapsRequired { get; set; } = 1;
 
@@ -641,6 +648,28 @@ namespace Microsoft.Maui.Controls
         }
     }
 
+    public class Switch : View
+    {
+        public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(Switch), false, BindingMode.TwoWay);
+
+        public bool IsToggled
+        {
+            get => (bool)GetValue(IsToggledProperty);
+            set => SetValue(IsToggledProperty, value);
+        }
+    }
+
+    public class CheckBox : View
+    {
+        public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(CheckBox), false, BindingMode.TwoWay);
+
+        public bool IsChecked
+        {
+            get => (bool)GetValue(IsCheckedProperty);
+            set => SetValue(IsCheckedProperty, value);
+        }
+    }
+
     public class Entry : InputView
     {
         public bool IsPassword { get; set; }
@@ -906,6 +935,9 @@ namespace Microsoft.Maui.Controls.Xaml
         {
             switch (parent)
             {
+                case View view when child is IGestureRecognizer gesture:
+                    view.GestureRecognizers.Add(gesture);
+                    break;
                 case Layout layout when child is IView view:
                     layout.Add(view);
                     break;

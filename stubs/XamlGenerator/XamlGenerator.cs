@@ -129,7 +129,7 @@ namespace {ns}
                 }
                 if (local.Contains("."))
                 {
-                    var content = local.EndsWith(".Content");
+                    var content = local.EndsWith(".Content") || local.EndsWith(".GestureRecognizers");
                     foreach (var child in element.Elements())
                     {
                         Visit(child, parent, attach && content);
