@@ -6,6 +6,7 @@ using IxnoTo.EltaNix.Views.Diagnostics;
 using IxnoTo.EltaNix.Views.Messages;
 using IxnoTo.EltaNix.Views.Schedules;
 using IxnoTo.EltaNix.Views.Security;
+using IxnoTo.EltaNix.Views.Support;
 using IxnoTo.EltaNix.Views.Visits;
 
 namespace IxnoTo.EltaNix
@@ -33,6 +34,7 @@ namespace IxnoTo.EltaNix
             Items.Add(Content<VisitDetailPage>());
             Items.Add(Content<MessageListPage>("Messages"));
             Items.Add(Content<SettingsPage>("Settings"));
+            Items.Add(Content<SupportPage>("Support"));
             Items.Add(Content<DeviceConfigurationPage>());
             Items.Add(new MenuItem { Text = "Employee Portal", Command = viewModel.ExecuteEmployeePortal });
             Items.Add(new MenuItem { Text = "Logout", Command = viewModel.ExecuteLogout });

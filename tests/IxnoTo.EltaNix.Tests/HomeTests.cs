@@ -1,0 +1,59 @@
+using IxnoTo.EltaNix.Models;
+using IxnoTo.EltaNix.ViewModels;
+using Newtonsoft.Json.Linq;
+
+namespace IxnoTo.EltaNix.Tests
+{
+    public class HomeTests : AppTest
+    {
+        /// <summary>Logs in on a device already assigned to a care giver, so that the login lands on the home page.</summary>
+        private void LoginToHome()
+        {
+            var device = DeviceInformationFactory.GetDeviceInformation(Database);
+            device.AssignmentType = DeviceInformation.AssignmentTypes.CareGiver;
+            Database.Connection.Update(device);
+            Login();
+            Assert.Equal("//MainPage", Route);
+        }
+
+        [Fact]
+        public void HomeShowsTheWorkersFiguresAndASyncBringsServerChanges()
+        {
+            LoginToHome();
+            var home = ViewModel<MainPageViewModel>();
+            Assert.Equal("Welcome to Ascend", home.WelcomeTitle);
+            Assert.NotEqual("", home.LastSyncTime);
+            Assert.Equal(0, home.PendingSyncCount);
+            var hours = home.HoursWorkedCurrentWeek;
+
+            var visit = (JObject)Store.Visits.Values.First().DeepClone();
+            visit["Id"] = Guid.NewGuid();
+            visit["VisitEnd"] = ((DateTime)visit["VisitEnd"]).AddHours(1);
+            visit["VisitStart"] = ((DateTime)visit["VisitStart"]).AddHours(1);
+            Store.Visits[(Guid)visit["Id"]] = visit;
+            Run("tap SyncCommand");
+            Assert.Equal(hours + TimeSpan.FromHours(1), home.HoursWorkedCurrentWeek);
+
+            Run("tap OpenScheduleCommand");
+            Assert.Equal("//ScheduleListPage", Route);
+            Run("go ///MainPage");
+            Assert.Contains("disabled or hidden", Run("tap ExceptionVisitsCommand"));
+            Run("go MessageListPage");
+            Assert.Equal("MessageListPage", Shell.CurrentPage.GetType().Name);
+            Run("go SupportPage");
+            var support = ViewModel<SupportViewModel>();
+            Assert.Equal("support@ascend.example", support.Enterprise.SupportEMail);
+            Assert.True(support.HasPhone);
+        }
+
+        [Fact]
+        public void EmployeePortalOpensWithAServerToken()
+        {
+            LoginToHome();
+            Run("tap ExecuteEmployeePortal");
+
+            var token = Store.PortalTokens.Single();
+            Assert.Contains($"[launch] http://localhost:5080/portal/auth/mobileportal/ASCEND/{token["MobilePortalTokenUID"]}*{token["Token1"]}*{token["Token2"]}", Phone.Lines);
+        }
+    }
+}
