@@ -31,6 +31,9 @@ namespace Host
         /// <summary>Starts the app; a data folder may be given (a test's temporary one).</summary>
         public void Start(string dataDirectory = null)
         {
+            // The app's awaits continue on the thread pool, as they do here on the phone's stand-in (a caller such
+            // as a test runner may have a synchronization context of its own).
+            SynchronizationContext.SetSynchronizationContext(null);
             if (dataDirectory != null)
             {
                 Microsoft.Maui.Storage.FileSystem.AppDataDirectory = dataDirectory;
@@ -61,6 +64,7 @@ namespace Host
         /// <summary>Carries out one command line and returns its result.</summary>
         public string Run(string line)
         {
+            SynchronizationContext.SetSynchronizationContext(null);
             var output = new StringBuilder();
             try
             {
@@ -80,7 +84,7 @@ namespace Host
                         Shell.SendBackButtonPressed();
                         break;
                     case "set":
-                        Set(ViewModel, arg1, rest);
+                        Set(Contexts().FirstOrDefault(c => Has(c, arg1.Split('.')[0].Split('[')[0])) ?? ViewModel, arg1, rest);
                         break;
                     case "tap":
                         Tap(arg1, rest);
@@ -170,32 +174,115 @@ namespace Host
             public void OnNext(T value) => _OnNext(value);
         }
 
-        /// <summary>Taps a command of the page's view model (or of the shell's menu), or an event handler of the page.</summary>
+        /// <summary>The objects the user reaches on the screen: the page's view model, those of the views shown over or in
+        /// the page (pop-ups, note editors), and the shell's menu.</summary>
+        private static List<object> Contexts()
+        {
+            var page = Shell.CurrentPage;
+            var contexts = new List<object>();
+            void Add(object context)
+            {
+                if (context != null && !contexts.Contains(context))
+                {
+                    contexts.Add(context);
+                }
+            }
+            Add(page?.BindingContext);
+            foreach (var element in Descendants(page).Where(e => e is ContentView && Usable(e)))
+            {
+                Add(element.BindingContext);
+            }
+            Add(Shell.BindingContext);
+            return contexts;
+        }
+
+        /// <summary>Taps a command (of the page's view model, a view shown on it or the shell's menu), an event handler of
+        /// the page or of a view on it, or the control with that AutomationId.</summary>
         public static void Tap(string name, string argument)
         {
             var page = Shell.CurrentPage;
-            foreach (var target in new[] { page?.BindingContext, Shell.BindingContext })
+            foreach (var target in Contexts())
             {
-                var property = target?.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-                if (property?.GetValue(target) is ICommand command)
+                object command;
+                try
                 {
-                    var controls = Descendants(page).Where(e => (e as Button)?.Command == command || (e as ImageButton)?.Command == command || (e as TapGestureRecognizer)?.Command == command).ToList();
+                    command = Resolve(target, name);
+                }
+                catch (ArgumentException)
+                {
+                    continue;
+                }
+                if (command is ICommand c)
+                {
+                    var controls = Descendants(page).Where(e => Bound(e) == c).ToList();
                     if (controls.Count > 0 && !controls.Any(Usable))
                     {
                         throw new InvalidOperationException($"the control for {name} is disabled or hidden");
                     }
-                    var parameter = argument == null ? null : Convert(argument, CommandParameterType(command));
-                    if (command.CanExecute(parameter))
+                    var parameter = argument != null && argument.StartsWith("#")
+                        ? ParameterOf(controls.Where(Usable).ElementAt(int.Parse(argument[1..])))
+                        : argument == null ? null : Convert(argument, CommandParameterType(c));
+                    if (c.CanExecute(parameter))
                     {
-                        command.Execute(parameter);
+                        c.Execute(parameter);
                     }
                     return;
                 }
             }
-            var handler = page?.GetType().GetMethod(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
-                ?? throw new ArgumentException($"no command or handler named {name}");
-            var argsType = handler.GetParameters().Length > 1 ? handler.GetParameters()[1].ParameterType : typeof(EventArgs);
-            var sender = SenderOf(page, handler);
+            foreach (var view in new Element[] { page }.Concat(Descendants(page).Where(e => e is ContentView && Usable(e))))
+            {
+                var handler = view.GetType().GetMethod(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                if (handler != null && handler.GetParameters().Length == 2)
+                {
+                    Invoke(view, handler, argument);
+                    return;
+                }
+            }
+            var toolbarItem = page?.ToolbarItems.FirstOrDefault(t => t.Text == name);
+            if (toolbarItem != null)
+            {
+                toolbarItem.SendClicked();
+                return;
+            }
+            var control = Descendants(page).FirstOrDefault(e => e.AutomationId == name && Usable(e))
+                ?? throw new ArgumentException($"no command, handler or control named {name}");
+            switch (control)
+            {
+                case Button button:
+                    button.SendClicked();
+                    break;
+                case ImageButton imageButton:
+                    imageButton.SendClicked();
+                    break;
+                case Telerik.Maui.Controls.RadCheckBox checkBox:
+                    checkBox.IsChecked = !(checkBox.IsChecked ?? false);
+                    break;
+                case View tapped:
+                    tapped.SendTapped();
+                    break;
+            }
+        }
+
+        private static ICommand Bound(Element element) => element switch
+        {
+            Button b => b.Command,
+            ImageButton i => i.Command,
+            TapGestureRecognizer t => t.Command,
+            _ => null
+        };
+
+        private static object ParameterOf(Element element) => element switch
+        {
+            Button b => b.CommandParameter,
+            ImageButton i => i.CommandParameter,
+            TapGestureRecognizer t => t.CommandParameter,
+            _ => null
+        };
+
+        private static void Invoke(Element view, MethodInfo handler, string argument)
+        {
+            var argsType = handler.GetParameters()[1].ParameterType;
+            var sender = SenderOf(view, handler);
             if (sender is ListView list && argument != null)
             {
                 list.SelectedItem = list.ItemsSource?.Cast<object>().ElementAt(int.Parse(argument));
@@ -210,7 +297,31 @@ namespace Host
                 : argsType == typeof(TextChangedEventArgs) ? new TextChangedEventArgs(null, argument)
                 : argsType == typeof(TappedEventArgs) ? new TappedEventArgs(argument)
                 : Activator.CreateInstance(argsType, true);
-            handler.Invoke(page, new[] { sender ?? page, args });
+            handler.Invoke(view, new[] { sender ?? view, args });
+        }
+
+        /// <summary>The element of the view whose event the handler is wired to.</summary>
+        private static object SenderOf(Element view, MethodInfo handler)
+        {
+            foreach (var field in view.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+            {
+                var element = field.GetValue(view);
+                if (element == null || element == view)
+                {
+                    continue;
+                }
+                for (var type = element.GetType(); type != null; type = type.BaseType)
+                {
+                    foreach (var eventField in type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+                    {
+                        if (eventField.GetValue(element) is Delegate d && d.GetInvocationList().Any(i => i.Method == handler && i.Target == view))
+                        {
+                            return element;
+                        }
+                    }
+                }
+            }
+            return null;
         }
 
         private static IEnumerable<Element> Descendants(Element element) =>
@@ -231,30 +342,6 @@ namespace Host
                 }
             }
             return true;
-        }
-
-        /// <summary>The element of the page whose event the handler is wired to.</summary>
-        private static object SenderOf(Page page, MethodInfo handler)
-        {
-            foreach (var field in page.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
-            {
-                var element = field.GetValue(page);
-                if (element == null || element == page)
-                {
-                    continue;
-                }
-                for (var type = element.GetType(); type != null; type = type.BaseType)
-                {
-                    foreach (var eventField in type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-                    {
-                        if (eventField.GetValue(element) is Delegate d && d.GetInvocationList().Any(i => i.Method == handler && i.Target == page))
-                        {
-                            return element;
-                        }
-                    }
-                }
-            }
-            return null;
         }
 
         private static Type CommandParameterType(ICommand command)
@@ -294,6 +381,8 @@ namespace Host
             property.SetValue(target, value == null || value == "null" ? null : value == "\"\"" ? "" : viewModelValue ? Resolve(ViewModel, value) : Convert(value, property.PropertyType));
         }
 
+        private static bool Has(object target, string property) => target.GetType().GetProperty(property, BindingFlags.Public | BindingFlags.Instance) != null;
+
         /// <summary>An object of the view model named by a path, e.g. AssignmentTypes[0].</summary>
         private static object Resolve(object target, string path)
         {
@@ -330,6 +419,15 @@ namespace Host
             {
                 sb.AppendLine($"view model: {context.GetType().Name}");
                 Describe(sb, context, "  ", 0);
+            }
+            foreach (var overlay in Contexts().Skip(1).Where(c => c != Shell.BindingContext && (bool?)c.GetType().GetProperty("IsOpen")?.GetValue(c) == true))
+            {
+                sb.AppendLine($"shown over the page: {overlay.GetType().Name}");
+                Describe(sb, overlay, "  ", 0);
+            }
+            if (page?.ToolbarItems.Count > 0)
+            {
+                sb.AppendLine($"toolbar: {string.Join(", ", page.ToolbarItems.Select(t => t.Text))}");
             }
             return sb.ToString().TrimEnd();
         }

@@ -93,7 +93,15 @@ namespace Microsoft.Maui.Controls
 
         public void Apply()
         {
-            Detach();
+            lock (_Listening)
+            {
+                ApplyCore();
+            }
+        }
+
+        private void ApplyCore()
+        {
+            DetachCore();
             var current = _Binding.Source ?? _Target.BindingContext;
             var parts = string.IsNullOrEmpty(_Binding.Path) || _Binding.Path == "." ? Array.Empty<string>() : _Binding.Path.Split('.');
             _Leaf = null;
@@ -154,6 +162,14 @@ namespace Microsoft.Maui.Controls
         }
 
         public void Detach()
+        {
+            lock (_Listening)
+            {
+                DetachCore();
+            }
+        }
+
+        private void DetachCore()
         {
             foreach (var npc in _Listening)
             {
@@ -246,7 +262,12 @@ namespace Microsoft.Maui.Controls
                 return;
             }
             _BindingContext = context;
-            foreach (var binding in _Bindings.Values.Where(b => b.UsesContext).ToList())
+            List<BindingExpression> bindings;
+            lock (_Bindings)
+            {
+                bindings = _Bindings.Values.Where(b => b.UsesContext).ToList();
+            }
+            foreach (var binding in bindings)
             {
                 binding.Apply();
             }
@@ -285,7 +306,12 @@ namespace Microsoft.Maui.Controls
             property.PropertyChanged?.Invoke(this, old, value);
             OnValueChanged(property, old, value);
             OnPropertyChanged(property.PropertyName);
-            if (!fromBinding && _Bindings.TryGetValue(property, out var binding))
+            BindingExpression binding;
+            lock (_Bindings)
+            {
+                _Bindings.TryGetValue(property, out binding);
+            }
+            if (!fromBinding && binding != null)
             {
                 binding.PushBack(value);
             }
@@ -298,12 +324,14 @@ namespace Microsoft.Maui.Controls
 
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
         {
-            if (_Bindings.TryGetValue(targetProperty, out var old))
-            {
-                old.Detach();
-            }
             var expression = new BindingExpression(this, targetProperty, (Binding)binding);
-            _Bindings[targetProperty] = expression;
+            BindingExpression old;
+            lock (_Bindings)
+            {
+                _Bindings.TryGetValue(targetProperty, out old);
+                _Bindings[targetProperty] = expression;
+            }
+            old?.Detach();
             expression.Apply();
         }
 

@@ -764,6 +764,7 @@ namespace Microsoft.Maui.Controls
         public ICommand Command { get; set; }
         public object CommandParameter { get; set; }
         public ImageSource IconImageSource { get; set; }
+        public bool IsEnabled { get; set; } = true;
 
         /// <summary>The user picks the item.</summary>
         public void SendClicked()

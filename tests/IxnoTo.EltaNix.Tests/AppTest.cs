@@ -71,6 +71,19 @@ namespace IxnoTo.EltaNix.Tests
             return Run("tap cmdLogin_Clicked");
         }
 
+        /// <summary>Logs in on a device already assigned to a care giver, so that the login lands on the home page.</summary>
+        protected void LoginToHome()
+        {
+            var device = IxnoTo.EltaNix.Models.DeviceInformationFactory.GetDeviceInformation(Database);
+            device.AssignmentType = IxnoTo.EltaNix.Models.DeviceInformation.AssignmentTypes.CareGiver;
+            Database.Connection.Update(device);
+            Login();
+            Assert.Equal("//MainPage", Route);
+        }
+
+        /// <summary>The SyncID the seed gives to a record with this UID.</summary>
+        protected static Guid SyncID(int uid) => new Guid($"00000000-0000-0000-0000-{uid:x12}");
+
         public virtual void Dispose()
         {
             if (Server != null)

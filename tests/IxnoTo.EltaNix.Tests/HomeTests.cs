@@ -6,16 +6,6 @@ namespace IxnoTo.EltaNix.Tests
 {
     public class HomeTests : AppTest
     {
-        /// <summary>Logs in on a device already assigned to a care giver, so that the login lands on the home page.</summary>
-        private void LoginToHome()
-        {
-            var device = DeviceInformationFactory.GetDeviceInformation(Database);
-            device.AssignmentType = DeviceInformation.AssignmentTypes.CareGiver;
-            Database.Connection.Update(device);
-            Login();
-            Assert.Equal("//MainPage", Route);
-        }
-
         [Fact]
         public void HomeShowsTheWorkersFiguresAndASyncBringsServerChanges()
         {

@@ -198,7 +198,7 @@ namespace IxnoTo.EltaNix.Services
                 visit.EVVState = Visit.EVVStates.SelectClient;
 
                 //this will create a NEW visit in the DB if they different care plan from the schedule ites.
-                visit.Id = new Guid();
+                visit.Id = Guid.NewGuid();
                 VisitFactory.Insert(_Database, visit);
             }
 

@@ -31,6 +31,10 @@ namespace IxnoTo.EltaNix.ViewModels.Schedules
         public ICommand StartScheduleCommand { get; set; }
         public string ProcessingStatus { get; set; } = "Processing...";
         public bool IsRunning { get; set; }
+        public bool IsIdle
+        {
+            get { return !IsRunning; }
+        }
         private CancellationTokenSource _CancellationToken = new CancellationTokenSource();
 
         /*
