@@ -45,6 +45,7 @@ namespace IxnoTo.EltaNix
             Routing.RegisterRoute(nameof(EnableBiometricAuthenticationPage), typeof(EnableBiometricAuthenticationPage));
             Routing.RegisterRoute(nameof(DeviceConfigurationPage), typeof(DeviceConfigurationPage));
             Routing.RegisterRoute(nameof(ClientDetailPage), typeof(ClientDetailPage));
+            Routing.RegisterRoute(nameof(AdmissionCarePlanSearchPage), typeof(AdmissionCarePlanSearchPage));
             Routing.RegisterRoute(nameof(VisitDetailPage), typeof(VisitDetailPage));
             Routing.RegisterRoute(nameof(VisitGroupClientPage), typeof(VisitGroupClientPage));
             Routing.RegisterRoute(nameof(VisitGoalInterventionDetailPage), typeof(VisitGoalInterventionDetailPage));

@@ -188,6 +188,7 @@ namespace Host
                 }
             }
             Add(page?.BindingContext);
+            Add(page);
             foreach (var element in Descendants(page).Where(e => e is ContentView && Usable(e)))
             {
                 Add(element.BindingContext);
@@ -420,7 +421,7 @@ namespace Host
                 sb.AppendLine($"view model: {context.GetType().Name}");
                 Describe(sb, context, "  ", 0);
             }
-            foreach (var overlay in Contexts().Skip(1).Where(c => c != Shell.BindingContext && (bool?)c.GetType().GetProperty("IsOpen")?.GetValue(c) == true))
+            foreach (var overlay in Contexts().Skip(2).Where(c => c != Shell.BindingContext && (bool?)c.GetType().GetProperty("IsOpen")?.GetValue(c) == true))
             {
                 sb.AppendLine($"shown over the page: {overlay.GetType().Name}");
                 Describe(sb, overlay, "  ", 0);
