@@ -31,6 +31,7 @@ namespace IxnoTo.EltaNix
             Items.Add(Content<ClientSearchPage>("Find Client"));
             Items.Add(Content<VisitHistoryListPage>("History"));
             Items.Add(Content<VisitHistoryPage>());
+            Items.Add(Content<VisitSelectClientPage>());
             Items.Add(Content<VisitDetailPage>());
             Items.Add(Content<MessageListPage>("Messages"));
             Items.Add(Content<SettingsPage>("Settings"));
@@ -47,6 +48,7 @@ namespace IxnoTo.EltaNix
             Routing.RegisterRoute(nameof(ClientDetailPage), typeof(ClientDetailPage));
             Routing.RegisterRoute(nameof(AdmissionCarePlanSearchPage), typeof(AdmissionCarePlanSearchPage));
             Routing.RegisterRoute(nameof(VisitDetailPage), typeof(VisitDetailPage));
+            Routing.RegisterRoute(nameof(VisitSelectCarePlanPage), typeof(VisitSelectCarePlanPage));
             Routing.RegisterRoute(nameof(VisitGroupClientPage), typeof(VisitGroupClientPage));
             Routing.RegisterRoute(nameof(VisitGoalInterventionDetailPage), typeof(VisitGoalInterventionDetailPage));
         }
