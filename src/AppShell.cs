@@ -49,6 +49,7 @@ namespace IxnoTo.EltaNix
             Routing.RegisterRoute(nameof(AdmissionCarePlanSearchPage), typeof(AdmissionCarePlanSearchPage));
             Routing.RegisterRoute(nameof(VisitDetailPage), typeof(VisitDetailPage));
             Routing.RegisterRoute(nameof(VisitSelectCarePlanPage), typeof(VisitSelectCarePlanPage));
+            Routing.RegisterRoute(nameof(VisitTimeSelectionPage), typeof(VisitTimeSelectionPage));
             Routing.RegisterRoute(nameof(VisitGroupClientPage), typeof(VisitGroupClientPage));
             Routing.RegisterRoute(nameof(VisitGoalInterventionDetailPage), typeof(VisitGoalInterventionDetailPage));
         }

@@ -84,7 +84,7 @@ namespace Host
                         Shell.SendBackButtonPressed();
                         break;
                     case "set":
-                        Set(Contexts().FirstOrDefault(c => Has(c, arg1.Split('.')[0].Split('[')[0])) ?? ViewModel, arg1, rest);
+                        Set(Contexts().FirstOrDefault(c => c is not Page && Has(c, arg1.Split('.')[0].Split('[')[0])) ?? ViewModel, arg1, rest);
                         break;
                     case "tap":
                         Tap(arg1, rest);
@@ -370,6 +370,7 @@ namespace Host
         /// <summary>Sets a property of the page's view model; a dotted path reaches into it, [n] into a list.</summary>
         public static void Set(object target, string path, string value)
         {
+            var context = target;
             var parts = path.Split('.');
             for (int i = 0; i < parts.Length - 1; i++)
             {
@@ -379,7 +380,7 @@ namespace Host
                 ?? throw new ArgumentException($"no property {parts[^1]} on {target.GetType().Name}");
             var converter = System.ComponentModel.TypeDescriptor.GetConverter(property.PropertyType);
             var viewModelValue = value != null && !converter.CanConvertFrom(typeof(string)) && property.PropertyType != typeof(object);
-            property.SetValue(target, value == null || value == "null" ? null : value == "\"\"" ? "" : viewModelValue ? Resolve(ViewModel, value) : Convert(value, property.PropertyType));
+            property.SetValue(target, value == null || value == "null" ? null : value == "\"\"" ? "" : viewModelValue ? Resolve(context, value) : Convert(value, property.PropertyType));
         }
 
         private static bool Has(object target, string property) => target.GetType().GetProperty(property, BindingFlags.Public | BindingFlags.Instance) != null;

@@ -81,6 +81,23 @@ namespace IxnoTo.EltaNix.Tests
             Assert.Equal("//MainPage", Route);
         }
 
+        /// <summary>Starts an unscheduled visit for a client with one care plan, standing at the client's home.</summary>
+        protected IxnoTo.EltaNix.ViewModels.Visits.VisitDetailViewModel StartVisit(int clientUID, string gps, int carePlanUID = 0)
+        {
+            Run($"gps {gps}");
+            LoginToHome();
+            Run("go VisitLaunchPage");
+            Run("wait 3");
+            Run($"tap SelectClientCommand {SyncID(clientUID)}");
+            Run("wait 2");
+            if (carePlanUID > 0)
+            {
+                Run($"tap SelectCarePlanCommand {SyncID(carePlanUID)}");
+            }
+            Assert.Equal("//VisitDetailPage", Route);
+            return ViewModel<IxnoTo.EltaNix.ViewModels.Visits.VisitDetailViewModel>();
+        }
+
         /// <summary>The SyncID the seed gives to a record with this UID.</summary>
         protected static Guid SyncID(int uid) => new Guid($"00000000-0000-0000-0000-{uid:x12}");
 
