@@ -33,6 +33,7 @@ namespace IxnoTo.EltaNix
             Items.Add(Content<VisitHistoryPage>());
             Items.Add(Content<VisitSelectClientPage>());
             Items.Add(Content<VisitDetailPage>());
+            Items.Add(Content<VisitSignaturePage>());
             Items.Add(Content<MessageListPage>("Messages"));
             Items.Add(Content<SettingsPage>("Settings"));
             Items.Add(Content<SupportPage>("Support"));

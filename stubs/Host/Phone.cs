@@ -89,6 +89,13 @@ namespace Host
                     case "tap":
                         Tap(arg1, rest);
                         break;
+                    case "draw":
+                        var pad = Descendants(Shell.CurrentPage).OfType<CommunityToolkit.Maui.Views.DrawingView>().FirstOrDefault(d => d.StyleId == arg1 || arg1 == null)
+                            ?? (CommunityToolkit.Maui.Views.DrawingView)Shell.CurrentPage.GetType().GetField(arg1, BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(Shell.CurrentPage)
+                            ?? throw new ArgumentException($"no drawing pad named {arg1}");
+                        pad.Draw(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(','))
+                            .Select(p => new Microsoft.Maui.Graphics.PointF(float.Parse(p[0], CultureInfo.InvariantCulture), float.Parse(p[1], CultureInfo.InvariantCulture))));
+                        break;
                     case "gps":
                         Geolocation.Current = arg1 == "off" ? null
                             : new Location(double.Parse(arg1, CultureInfo.InvariantCulture), double.Parse(rest, CultureInfo.InvariantCulture)) { Accuracy = 5 };

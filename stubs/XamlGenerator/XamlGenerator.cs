@@ -21,6 +21,7 @@ namespace XamlGenerator
     {
         private const string Maui = "http://schemas.microsoft.com/dotnet/2021/maui";
         private const string Telerik = "http://schemas.telerik.com/2022/xaml/maui";
+        private const string Toolkit = "http://schemas.microsoft.com/dotnet/2022/maui/toolkit";
         private static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2009/xaml";
 
         public void Initialize(IncrementalGeneratorInitializationContext context)
@@ -215,6 +216,10 @@ namespace {ns}
                 else if (xmlns == Telerik)
                 {
                     namespaces = new[] { "Telerik.Maui.Controls" };
+                }
+                else if (xmlns == Toolkit)
+                {
+                    namespaces = new[] { "CommunityToolkit.Maui.Views" };
                 }
                 else if (xmlns.StartsWith("clr-namespace:"))
                 {
