@@ -41,7 +41,7 @@ namespace IxnoTo.EltaNix.Models
         }
 
         /// <summary>
-        /// Marks a notification as shown to the user.
+        /// Marks a notification as shown to the user; the server learns it with the next sync.
         /// </summary>
         public static void CompleteNotification(int id)
         {
@@ -49,6 +49,7 @@ namespace IxnoTo.EltaNix.Models
             if (record != null)
             {
                 record.DisplayedTime = DateTime.Now;
+                record.Synced = false;
                 Connection.Update(record);
             }
         }
