@@ -194,11 +194,17 @@ namespace Host
                     contexts.Add(context);
                 }
             }
+            var shown = Descendants(page).Where(e => e is ContentView && Usable(e)).Select(e => e.BindingContext).Where(c => c != null && c != page?.BindingContext).ToList();
+            bool IsOpen(object c) => (bool?)c.GetType().GetProperty("IsOpen")?.GetValue(c) == true;
+            foreach (var overlay in shown.Where(IsOpen))
+            {
+                Add(overlay);
+            }
             Add(page?.BindingContext);
             Add(page);
-            foreach (var element in Descendants(page).Where(e => e is ContentView && Usable(e)))
+            foreach (var context in shown)
             {
-                Add(element.BindingContext);
+                Add(context);
             }
             Add(Shell.BindingContext);
             return contexts;
@@ -429,7 +435,7 @@ namespace Host
                 sb.AppendLine($"view model: {context.GetType().Name}");
                 Describe(sb, context, "  ", 0);
             }
-            foreach (var overlay in Contexts().Skip(2).Where(c => c != Shell.BindingContext && (bool?)c.GetType().GetProperty("IsOpen")?.GetValue(c) == true))
+            foreach (var overlay in Contexts().Where(c => c != context && c != Shell.BindingContext && (bool?)c.GetType().GetProperty("IsOpen")?.GetValue(c) == true))
             {
                 sb.AppendLine($"shown over the page: {overlay.GetType().Name}");
                 Describe(sb, overlay, "  ", 0);

@@ -21,9 +21,9 @@ namespace IxnoTo.EltaNix.Tests
 
             Run($"tap lblTask{bathing.VisitTaskID}");
             Run($"set TaskCodes[{tasks.IndexOf(pressure)}].StringValue 128");
-            Run($"tap btnNote{narrative.VisitTaskID}");
-            Run("set Content Walked to the park and back.");
-            Run("tap SaveButton_Clicked");
+            Assert.StartsWith("ok", Run($"tap btnNote{narrative.VisitTaskID}"));
+            Assert.StartsWith("ok", Run("set Content Walked to the park and back."));
+            Assert.StartsWith("ok", Run("tap SaveButton_Clicked"));
             Run("go ///MainPage");
 
             var stored = Stored(visit.CurrentVisit.Id).TaskCodes;
