@@ -61,6 +61,22 @@ namespace IxnoTo.EltaNix.Tests
         }
 
         [Fact]
+        public void OfflineLoginIsRefusedThirtyDaysAfterTheLastOnlineLogin()
+        {
+            Login();
+            Run("tap ExecuteLogout");
+            var user = UserFactory.GetForDomainAndUser(Database, Domain, UserName);
+            user.LastServerLoginDate = DateTime.UtcNow.AddDays(-31);
+            Database.Connection.Update(user);
+            StopServer();
+
+            Login();
+
+            Assert.Equal("//LoginPage", Route);
+            Assert.Contains(Phone.Lines, l => l.StartsWith("[snackbar] Your credentials have expired on this device"));
+        }
+
+        [Fact]
         public void SessionExpiryLogsTheUserOut()
         {
             Login();

@@ -46,6 +46,28 @@ namespace IxnoTo.EltaNix.Tests
         }
 
         [Fact]
+        public void WorkerOverTheWeeksAllowedHoursIsRefused()
+        {
+            Store.Support["OverAuthWarningCount"] = 1;
+            Store.Tables["WorkWeeks"].Single(w => (int)w["WorkerUID"] == 501)["MaximumHoursPerWeek"] = 0.001m;
+            var weekStart = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek);
+            var worked = (Newtonsoft.Json.Linq.JObject)Store.Visits.Values.First().DeepClone();
+            worked["Id"] = Guid.NewGuid();
+            worked["VisitStart"] = DateTime.Now.AddHours(-1) > weekStart ? DateTime.Now.AddHours(-1) : weekStart;
+            worked["VisitEnd"] = DateTime.Now.AddSeconds(-5);
+            Store.Visits[(Guid)worked["Id"]] = worked;
+
+            SelectClientAt("39.9612 -82.9988");
+            Run($"tap SelectClientCommand {SyncID(1001)}");
+            Run("wait 2");
+
+            Assert.StartsWith("You have already worked over the allowed hours for the", ViewModel<VisitSelectClientViewModel>().ConfirmationModel.Message);
+            Run("tap OkButton_Clicked");
+            Assert.Equal("//VisitSelectClientPage", Route);
+            Assert.Null(VisitFactory.GetCurrentVisit(Database, 501, 100, false));
+        }
+
+        [Fact]
         public void ClientOutOfRangeIsRefused()
         {
             SelectClientAt("40.5000 -83.5000");

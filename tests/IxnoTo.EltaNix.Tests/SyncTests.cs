@@ -24,5 +24,43 @@ namespace IxnoTo.EltaNix.Tests
             Assert.True(UserFactory.GetForDomainAndUser(Database, Domain, UserName).LastSyncTimeUTC > 0);
             Assert.NotNull(MobileSupportFactory.GetForDomainName(Database, Domain));
         }
+
+        [Fact]
+        public void AnExpiredTokenKeepsTheAppFromTheServer()
+        {
+            Login();
+            var expired = new System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler().WriteToken(
+                new System.IdentityModel.Tokens.Jwt.JwtSecurityToken(notBefore: DateTime.UtcNow.AddHours(-11), expires: DateTime.UtcNow.AddMinutes(-1)));
+            var user = UserFactory.GetForDomainAndUser(Database, Domain, UserName);
+            user.Token = expired;
+            Database.Connection.Update(user);
+            var lastSync = user.LastSyncTimeUTC;
+            Store.Tables["CaseAssignments"].Add(new Newtonsoft.Json.Linq.JObject { ["SyncID"] = Guid.NewGuid(), ["CaseAssignmentUID"] = 1, ["WorkerUID"] = 501, ["ClientUID"] = 1003, ["EnterpriseUID"] = 100 });
+
+            Run("set SelectedAssignmentType AssignmentTypes[0]");
+            Run("tap ContinueCommand");
+            Run("tap SyncCommand");
+
+            Assert.Equal(lastSync, UserFactory.GetForDomainAndUser(Database, Domain, UserName).LastSyncTimeUTC);
+            Assert.DoesNotContain(ClientFactory.GetCaseAssignments(Database, 501, 100), c => c.ClientUID == 1003);
+        }
+
+        [Fact]
+        public void SyncPurgesVisitsOlderThanAMonthAndScheduleItemsBeforeYesterday()
+        {
+            Login();
+            var old = new IxnoTo.EltaNix.Models.Visits.Visit { Id = Guid.NewGuid(), WorkerUID = 501, EnterpriseUID = 100, VisitStart = DateTime.Today.AddDays(-40) };
+            Database.Connection.Insert(old);
+            var past = new ScheduleItem { SyncID = Guid.NewGuid(), WorkerUID = 501, EnterpriseUID = 100, StartDate = DateTime.Today.AddDays(-3), ScheduleStatus = ScheduleItem.ScheduleStatuses.Scheduled };
+            Database.Connection.Insert(past);
+
+            Run("set SelectedAssignmentType AssignmentTypes[0]");
+            Run("tap ContinueCommand");
+            Run("tap SyncCommand");
+
+            Assert.Null(IxnoTo.EltaNix.Models.Visits.VisitFactory.GetVisitForTransactionID(Database, old.Id));
+            Assert.Null(ScheduleItemFactory.GetForScheduleItemID(Database, past.SyncID));
+            Assert.NotNull(ScheduleItemFactory.GetForScheduleItemID(Database, SyncID(7001)));
+        }
     }
 }
