@@ -65,7 +65,6 @@ namespace Host
         public string Run(string line)
         {
             SynchronizationContext.SetSynchronizationContext(null);
-            var output = new StringBuilder();
             try
             {
                 var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
@@ -76,7 +75,7 @@ namespace Host
                 {
                     case "show":
                         Settle();
-                        return output + Show();
+                        return Show();
                     case "go":
                         Shell.GoToAsync(arg1).GetAwaiter().GetResult();
                         break;
@@ -116,12 +115,12 @@ namespace Host
                         return $"unknown command: {command}";
                 }
                 Settle();
-                return output.Append($"ok: {Shell.CurrentState}").ToString();
+                return $"ok: {Shell.CurrentState}";
             }
             catch (Exception ex)
             {
                 Settle();
-                return output.Append($"error: {(ex is TargetInvocationException tie ? tie.InnerException : ex).Message}").ToString();
+                return $"error: {(ex is TargetInvocationException tie ? tie.InnerException : ex).Message}";
             }
         }
 
