@@ -257,7 +257,7 @@ namespace Host
                 toolbarItem.SendClicked();
                 return;
             }
-            var control = Descendants(page).FirstOrDefault(e => e.AutomationId == name && Usable(e))
+            var control = Descendants(page).FirstOrDefault(e => (e.AutomationId == name || (e as ImageButton)?.Source?.ToString() == name) && Usable(e))
                 ?? throw new ArgumentException($"no command, handler or control named {name}");
             switch (control)
             {

@@ -50,6 +50,10 @@ namespace IxnoTo.EltaNix.Tests
             Assert.Equal(12, score.CarePlanInterventionScoringMethodValueUID);
             Assert.Equal("Needed one prompt.", score.Note);
             Assert.Equal(VisitTask.Statuses.Yes, Stored(visit.CurrentVisit.Id).TaskCodes.Single().Status);
+
+            Run("tap info48.png");
+            Assert.Equal("//VisitDetailPage/VisitGoalInterventionDetailPage", Route);
+            Assert.Equal("Prompt through each step", ((Models.Clients.GoalAndIntervention)Shell.CurrentPage.BindingContext).Intervention.Description);
         }
 
         [Fact]
