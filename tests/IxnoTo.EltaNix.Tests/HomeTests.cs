@@ -18,11 +18,11 @@ namespace IxnoTo.EltaNix.Tests
 
             var visit = (JObject)Store.Visits.Values.First().DeepClone();
             visit["Id"] = Guid.NewGuid();
-            visit["VisitEnd"] = ((DateTime)visit["VisitEnd"]).AddHours(1);
-            visit["VisitStart"] = ((DateTime)visit["VisitStart"]).AddHours(1);
+            visit["VisitStart"] = DateTime.Now.AddMinutes(-30);
+            visit["VisitEnd"] = DateTime.Now.AddMinutes(-10);
             Store.Visits[(Guid)visit["Id"]] = visit;
             Run("tap SyncCommand");
-            Assert.Equal(hours + TimeSpan.FromHours(1), home.HoursWorkedCurrentWeek);
+            Assert.InRange((home.HoursWorkedCurrentWeek - hours).TotalMinutes, 19, 21);
 
             Run("tap OpenScheduleCommand");
             Assert.Equal("//ScheduleListPage", Route);
