@@ -123,6 +123,18 @@ namespace Microsoft.Maui.Controls
         }
     }
 
+    internal static class CommandExtensions
+    {
+        /// <summary>Runs the command of a control that the user used, when the command allows it.</summary>
+        public static void RunIfAllowed(this ICommand command, object parameter)
+        {
+            if (command?.CanExecute(parameter) ?? false)
+            {
+                command.Execute(parameter);
+            }
+        }
+    }
+
     public class Command : ICommand
     {
         private readonly Action<object> _Execute;
@@ -325,10 +337,7 @@ namespace Microsoft.Maui.Controls
         internal void SendTapped(View sender)
         {
             Tapped?.Invoke(sender, new TappedEventArgs(CommandParameter));
-            if (Command?.CanExecute(CommandParameter) ?? false)
-            {
-                Command.Execute(CommandParameter);
-            }
+            Command.RunIfAllowed(CommandParameter);
         }
     }
 
@@ -569,10 +578,7 @@ namespace Microsoft.Maui.Controls
         public void SendClicked()
         {
             Clicked?.Invoke(this, EventArgs.Empty);
-            if (Command?.CanExecute(CommandParameter) ?? false)
-            {
-                Command.Execute(CommandParameter);
-            }
+            Command.RunIfAllowed(CommandParameter);
         }
     }
 
@@ -600,10 +606,7 @@ namespace Microsoft.Maui.Controls
         public void SendClicked()
         {
             Clicked?.Invoke(this, EventArgs.Empty);
-            if (Command?.CanExecute(CommandParameter) ?? false)
-            {
-                Command.Execute(CommandParameter);
-            }
+            Command.RunIfAllowed(CommandParameter);
         }
     }
 
@@ -770,10 +773,7 @@ namespace Microsoft.Maui.Controls
         public void SendClicked()
         {
             Clicked?.Invoke(this, EventArgs.Empty);
-            if (Command?.CanExecute(CommandParameter) ?? false)
-            {
-                Command.Execute(CommandParameter);
-            }
+            Command.RunIfAllowed(CommandParameter);
         }
     }
 

@@ -10,8 +10,6 @@ namespace Microsoft.Maui.Controls
 {
     public interface INavigation
     {
-        IReadOnlyList<Page> NavigationStack { get; }
-        Task PushAsync(Page page);
         Task<Page> PopAsync();
         Task<Page> PopAsync(bool animated);
         Task<Page> PopModalAsync();
@@ -382,13 +380,9 @@ namespace Microsoft.Maui.Controls
             if (!ReferenceEquals(before, after))
             {
                 before?.SendDisappearing();
-                foreach (var page in left.Where(p => p != before && p.Parent == this))
+                foreach (var page in left.Where(p => p.Parent == this))
                 {
                     Release(page);
-                }
-                if (before != null && before.Parent == this && !_Stack.Contains(before))
-                {
-                    Release(before);
                 }
                 after?.SendAppearing();
             }
@@ -414,32 +408,6 @@ namespace Microsoft.Maui.Controls
             private readonly Shell _Shell;
 
             public ShellNavigation(Shell shell) => _Shell = shell;
-
-            public IReadOnlyList<Page> NavigationStack
-            {
-                get
-                {
-                    lock (_Shell._Lock)
-                    {
-                        return _Shell._Stack.ToList();
-                    }
-                }
-            }
-
-            public Task PushAsync(Page page)
-            {
-                Page before;
-                lock (_Shell._Lock)
-                {
-                    before = _Shell.CurrentPage;
-                    _Shell._Stack.Add(page);
-                    _Shell._Routes.Add(page.GetType().Name);
-                    _Shell.Adopt(page);
-                }
-                before?.SendDisappearing();
-                page.SendAppearing();
-                return Task.CompletedTask;
-            }
 
             public Task<Page> PopAsync() => Pop();
             public Task<Page> PopAsync(bool animated) => Pop();
