@@ -439,6 +439,10 @@ namespace Host
                 sb.AppendLine($"shown over the page: {overlay.GetType().Name}");
                 Describe(sb, overlay, "  ", 0);
             }
+            foreach (var field in page?.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.FieldType == typeof(Entry) && f.Name.Contains("Password")) ?? [])
+            {
+                sb.AppendLine($"password entry {field.Name}: IsPassword = {((Entry)field.GetValue(page)).IsPassword}");
+            }
             if (page?.ToolbarItems.Count > 0)
             {
                 sb.AppendLine($"toolbar: {string.Join(", ", page.ToolbarItems.Select(t => t.Text))}");

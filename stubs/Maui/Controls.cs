@@ -675,7 +675,13 @@ namespace Microsoft.Maui.Controls
 
     public class Entry : InputView
     {
-        public bool IsPassword { get; set; }
+        public static readonly BindableProperty IsPasswordProperty = BindableProperty.Create(nameof(IsPassword), typeof(bool), typeof(Entry));
+
+        public bool IsPassword
+        {
+            get => (bool)GetValue(IsPasswordProperty);
+            set => SetValue(IsPasswordProperty, value);
+        }
     }
 
     public class Editor : InputView
@@ -958,6 +964,12 @@ namespace Microsoft.Maui.Controls.Xaml
                     element.Adopt(child as Element);
                     break;
             }
+        }
+
+        /// <summary>An EventTrigger: the action runs each time the element raises the named event.</summary>
+        public static void AddTrigger(object element, string eventName, TriggerAction action)
+        {
+            element.GetType().GetEvent(eventName).AddEventHandler(element, new EventHandler((sender, e) => action.Invoke(sender)));
         }
 
         /// <summary>A colour written in XAML: a name such as Firebrick, or #RGB/#ARGB hex.</summary>

@@ -1,8 +1,10 @@
 // Stand-in for MAUI's XAML compiler (XamlC). For each .xaml file with an x:Class it writes the partial class:
 // the base type of the root element, a field for each x:Name (the root's name is `this`), and an
 // InitializeComponent() that creates the elements, hangs them in the page's tree, applies the plain
-// {Binding Path} attributes and wires the event attributes. Nothing else in the XAML is interpreted; an
-// Application's merged resource dictionaries get their keyed colours, brushes and styles.
+// {Binding Path} attributes (and those whose Source is an x:Reference to a named element), image sources
+// (an AppThemeBinding gives its Light value), an EventTrigger's actions with their text properties, and wires
+// the event attributes. Nothing else in the XAML is interpreted; an Application's merged resource
+// dictionaries get their keyed colours, brushes and styles.
 // It also stands in for the Android build's Resource class, giving each drawable an id.
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -66,6 +68,7 @@ namespace XamlGenerator
             private readonly Compilation _Compilation;
             private readonly StringBuilder _Fields = new StringBuilder();
             private readonly StringBuilder _Body = new StringBuilder();
+            private readonly StringBuilder _References = new StringBuilder();
             private int _Count;
 
             public Page(string path, string text, ImmutableArray<(string Path, string Text)> all, Compilation compilation)
@@ -111,22 +114,31 @@ namespace {ns}
 {_Fields}
         private void InitializeComponent()
         {{
-{_Body}        }}
+{_Body}{_References}        }}
     }}
 }}
 ";
             }
 
-            private void Visit(XElement element, string parent, bool attach)
+            private string Visit(XElement element, string parent, bool attach)
             {
                 if (element.Name.Namespace == X)
                 {
-                    return;
+                    return null;
                 }
                 var local = element.Name.LocalName;
+                if (local == "EventTrigger")
+                {
+                    foreach (var child in element.Elements())
+                    {
+                        var action = Visit(child, parent, false);
+                        _Body.AppendLine($"            global::Microsoft.Maui.Controls.Xaml.XamlTree.AddTrigger({parent}, \"{(string)element.Attribute("Event")}\", {action});");
+                    }
+                    return null;
+                }
                 if (local == "DataTemplate" || local.EndsWith("Template"))
                 {
-                    return;
+                    return null;
                 }
                 if (local.Contains("."))
                 {
@@ -135,7 +147,7 @@ namespace {ns}
                     {
                         Visit(child, parent, attach && content);
                     }
-                    return;
+                    return null;
                 }
                 var type = Resolve(element);
                 var xName = (string)element.Attribute(X + "Name");
@@ -161,6 +173,7 @@ namespace {ns}
                 {
                     Visit(child, variable, childrenAttach);
                 }
+                return variable;
             }
 
             private void Members(string variable, INamedTypeSymbol type, XElement element)
@@ -177,19 +190,32 @@ namespace {ns}
                     {
                         _Body.AppendLine($"            {variable}.{member} += {value};");
                     }
-                    else if (value.StartsWith("{Binding") && !value.Contains("Source="))
+                    else if (value.StartsWith("{Binding") && (!value.Contains("Source=") || value.Contains("Source={x:Reference")))
                     {
                         var property = Find<IFieldSymbol>(type, member + "Property");
-                        var parts = value.Substring(8).TrimEnd('}').Split(',').Select(p => p.Trim()).Where(p => p.Length > 0).ToList();
+                        var parts = value.Substring(8).TrimEnd('}').Split(',').Select(p => p.Trim().TrimEnd('}')).Where(p => p.Length > 0).ToList();
                         var path = parts.FirstOrDefault(p => !p.Contains("=")) ?? parts.FirstOrDefault(p => p.StartsWith("Path="))?.Substring(5) ?? "";
                         var mode = parts.FirstOrDefault(p => p.StartsWith("Mode="))?.Substring(5) ?? "Default";
+                        var source = parts.FirstOrDefault(p => p.StartsWith("Source={x:Reference "))?.Substring(20).Trim() ?? "null";
                         if (property != null && property.IsStatic && !parts.Any(p => p.StartsWith("Converter")))
                         {
-                            _Body.AppendLine($"            {variable}.SetBinding(global::{property.ContainingType.ToDisplayString()}.{property.Name}, new global::Microsoft.Maui.Controls.Binding(\"{path}\", global::Microsoft.Maui.Controls.BindingMode.{mode}));");
+                            // a referenced element may stand later in the file: those bindings are applied once all exist
+                            (source == "null" ? _Body : _References).AppendLine($"            {variable}.SetBinding(global::{property.ContainingType.ToDisplayString()}.{property.Name}, new global::Microsoft.Maui.Controls.Binding(\"{path}\", global::Microsoft.Maui.Controls.BindingMode.{mode}, source: {source}));");
+                        }
+                    }
+                    else if (Find<IPropertySymbol>(type, member) is IPropertySymbol literal
+                        && (literal.Type.Name == "ImageSource" || (literal.Type.SpecialType == SpecialType.System_String && IsTriggerAction(type))))
+                    {
+                        var text = value.StartsWith("{AppThemeBinding") ? value.Split(',', ' ', '{', '}').Select(p => p.Trim()).FirstOrDefault(p => p.StartsWith("Light="))?.Substring(6) : value;
+                        if (!string.IsNullOrEmpty(text) && !text.StartsWith("{"))
+                        {
+                            _Body.AppendLine($"            {variable}.{member} = \"{text}\";");
                         }
                     }
                 }
             }
+
+            private static bool IsTriggerAction(INamedTypeSymbol type) => type.BaseType != null && (type.BaseType.Name == "TriggerAction" || IsTriggerAction(type.BaseType));
 
             private static T Find<T>(INamedTypeSymbol type, string name) where T : class, ISymbol
             {

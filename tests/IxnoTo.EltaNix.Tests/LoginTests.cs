@@ -32,6 +32,16 @@ namespace IxnoTo.EltaNix.Tests
         }
 
         [Fact]
+        public void TheEyeButtonShowsAndHidesThePassword()
+        {
+            Assert.Contains("password entry txtPassword: IsPassword = True", Run("show"));
+            Run("tap ic_eye_hide");
+            Assert.Contains("password entry txtPassword: IsPassword = False", Run("show"));
+            Run("tap ic_eye");
+            Assert.Contains("password entry txtPassword: IsPassword = True", Run("show"));
+        }
+
+        [Fact]
         public void WrongPasswordUnknownUserAndEmptyUserNameStayOnTheLoginPage()
         {
             Login(password: "wrong");
