@@ -153,7 +153,7 @@ namespace {ns}
                 var xName = (string)element.Attribute(X + "Name");
                 var variable = parent;
                 var childrenAttach = type == null && attach;
-                if (type != null && !type.IsAbstract && (attach || xName != null))
+                if (type != null && !type.IsAbstract && (attach || xName != null || element.Parent?.Name.LocalName == "EventTrigger"))
                 {
                     variable = "e" + _Count++;
                     childrenAttach = true;
