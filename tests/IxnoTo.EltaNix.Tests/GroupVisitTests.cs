@@ -47,6 +47,13 @@ namespace IxnoTo.EltaNix.Tests
             Run($"tap EditGroupClientCommand {dan.Id}");
             Run("tap RescheduleCommand");
             Run("set SelectedOption RescheduleOptions[0]");
+            // The server refuses while the chosen session is gone; the dialog stays open and ready to save again.
+            var session = Store.Tables["Schedule"].Single(s => (int)s["ScheduleItemUID"] == 7006);
+            Store.Tables["Schedule"].Remove(session);
+            Run("tap SaveCommand");
+            Assert.Equal("//VisitDetailPage/VisitGroupClientPage", Route);
+            Assert.Contains("\n  IsBusy = False", Run("show").Split("shown over the page: VisitGroupClientRescheduleViewModel")[1]);
+            Store.Tables["Schedule"].Add(session);
             Run("tap SaveCommand");
 
             Assert.Equal("//VisitDetailPage", Route);

@@ -19,6 +19,10 @@ namespace IxnoTo.EltaNix.Tests
             var detail = ViewModel<VisitDetailViewModel>();
             Assert.Equal("Bob Green", detail.CurrentVisit.ClientName);
             Assert.False(detail.AllowTaskSelection);
+            var task = detail.TaskCodes.First(t => t.IsTask);
+            var wasChecked = task.IsChecked;
+            Run($"tap lblTask{task.VisitTaskID}");
+            Assert.Equal(wasChecked, task.IsChecked);
 
             Run("go ///VisitHistoryPage?PageType=11");
             Assert.Equal(VisitFactory.GetPendingSync(Database, 501, 100).Count, ViewModel<VisitHistoryViewModel>().Visits.Count);

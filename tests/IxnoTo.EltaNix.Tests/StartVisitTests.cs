@@ -50,12 +50,7 @@ namespace IxnoTo.EltaNix.Tests
         {
             Store.Support["OverAuthWarningCount"] = 1;
             Store.Tables["WorkWeeks"].Single(w => (int)w["WorkerUID"] == 501)["MaximumHoursPerWeek"] = 0.001m;
-            var weekStart = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek);
-            var worked = (Newtonsoft.Json.Linq.JObject)Store.Visits.Values.First().DeepClone();
-            worked["Id"] = Guid.NewGuid();
-            worked["VisitStart"] = DateTime.Now.AddHours(-1) > weekStart ? DateTime.Now.AddHours(-1) : weekStart;
-            worked["VisitEnd"] = DateTime.Now.AddSeconds(-5);
-            Store.Visits[(Guid)worked["Id"]] = worked;
+            AddWorkedVisit();
 
             SelectClientAt("39.9612 -82.9988");
             Run($"tap SelectClientCommand {SyncID(1001)}");
@@ -65,6 +60,59 @@ namespace IxnoTo.EltaNix.Tests
             Run("tap OkButton_Clicked");
             Assert.Equal("//VisitSelectClientPage", Route);
             Assert.Null(VisitFactory.GetCurrentVisit(Database, 501, 100, false));
+        }
+
+        /// <summary>A visit the worker did this week, on the first seeded visit's admission or on another.</summary>
+        private void AddWorkedVisit(int admissionUID = 0)
+        {
+            var weekStart = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek);
+            var worked = (Newtonsoft.Json.Linq.JObject)Store.Visits.Values.First().DeepClone();
+            worked["Id"] = Guid.NewGuid();
+            worked["VisitStart"] = DateTime.Now.AddHours(-1) > weekStart ? DateTime.Now.AddHours(-1) : weekStart;
+            worked["VisitEnd"] = DateTime.Now.AddSeconds(-5);
+            if (admissionUID > 0)
+            {
+                worked["AdmissionUID"] = admissionUID;
+            }
+            Store.Visits[(Guid)worked["Id"]] = worked;
+        }
+
+        [Fact]
+        public void OverTheAuthorizedHoursWithoutAWarningSettingTheVisitStarts()
+        {
+            Store.Support["OverAuthWarningCount"] = 3;
+            Store.Support["PreventClockInOverAuthorizedHours"] = false;
+            Store.Tables["Admissions"].Single(a => (int)a["AdmissionUID"] == 2001)["Authorizations"][0]["Quantity"] = 0.001m;
+            AddWorkedVisit(2001);
+
+            SelectClientAt("39.9612 -82.9988");
+            Assert.True(Assert.Single(ViewModel<VisitSelectClientViewModel>().Clients, c => c.ClientUID == 1001).AuthorizationStatus.IsOverAuthHours());
+            Run($"tap SelectClientCommand {SyncID(1001)}");
+            Run("wait 2");
+
+            Assert.Equal("//VisitDetailPage", Route);
+        }
+
+        [Fact]
+        public void DefaultCarePlansJoinTheClientList()
+        {
+            // Alice's only plan now needs a schedule and she has a default plan; Bob's default plan is not on the device.
+            Run("gps 39.9612 -82.9988");
+            LoginToHome();
+            var plan = Database.Connection.Table<Models.Clients.AdmissionCarePlan>().Single(p => p.AdmissionCarePlanUID == 3001);
+            plan.RequireSchedule = true;
+            Database.Connection.Update(plan);
+            foreach (var (admissionUID, carePlanUID) in new[] { (2001, 401), (2002, 9999) })
+            {
+                var admission = Models.Clients.AdmissionFactory.GetForAdmissionUID(Database, admissionUID, 100);
+                Database.Connection.Insert(new Models.Clients.DefaultClientCarePlan { EnterpriseUID = 100, AdmissionUID = admissionUID, CarePlanUID = carePlanUID, ClientSyncID = admission.ClientSyncID, AdmissionSyncID = admission.SyncID });
+            }
+            Run("go VisitLaunchPage");
+            Run("wait 3");
+
+            var clients = ViewModel<VisitSelectClientViewModel>().Clients;
+            Assert.Contains(clients, c => c.ClientUID == 1002);
+            Assert.NotNull(clients.Single(c => c.ClientUID == 1001).AuthorizationStatus);
         }
 
         [Fact]

@@ -18,9 +18,12 @@ namespace IxnoTo.EltaNix.Tests
             var bathing = tasks.Single(t => t.Description == "Bathing");
             var pressure = tasks.Single(t => t.Description == "Blood pressure (systolic)");
             var narrative = tasks.Single(t => t.Description == "Visit narrative");
+            var walking = tasks.IndexOf(tasks.Single(t => t.Description == "Time walking (minutes)"));
 
             Run($"tap lblTask{bathing.VisitTaskID}");
             Run($"set TaskCodes[{tasks.IndexOf(pressure)}].StringValue 128");
+            Run($"set TaskCodes[{walking}].Hours 1");
+            Run($"set TaskCodes[{walking}].Minutes 30");
             Assert.StartsWith("ok", Run($"tap btnNote{narrative.VisitTaskID}"));
             Assert.StartsWith("ok", Run("set Content Walked to the park and back."));
             Assert.StartsWith("ok", Run("tap SaveButton_Clicked"));
@@ -30,6 +33,7 @@ namespace IxnoTo.EltaNix.Tests
             Assert.True(stored.Single(t => t.Description == "Bathing").IsChecked);
             Assert.Equal("128", stored.Single(t => t.Description == "Blood pressure (systolic)").StringValue);
             Assert.Equal("Walked to the park and back.", stored.Single(t => t.Description == "Visit narrative").StringValue);
+            Assert.Equal("1.5", stored.Single(t => t.Description == "Time walking (minutes)").StringValue);
             Run("tap StartCommand");
             Assert.Equal("//VisitDetailPage", Route);
             Assert.True(ViewModel<IxnoTo.EltaNix.ViewModels.Visits.VisitDetailViewModel>().TaskCodes.Single(t => t.Description == "Bathing").IsChecked);

@@ -162,7 +162,7 @@ namespace IxnoTo.EltaNix.Models.Visits
 
             isValid = false;
             var hasTaskSelected = false;
-            var taskHasAnswers = true;
+            var taskHasAnswers = false;
             var hasIncompleteTask = false;
 
             foreach (var taskCode in TaskCodes)
@@ -1046,7 +1046,7 @@ namespace IxnoTo.EltaNix.Models.Visits
                     }
                     else
                     {
-                        strDuration = Convert.ToInt32(Math.Floor(Duration.TotalHours)).ToString() + ":" + Duration.Minutes.ToString();
+                        strDuration = Convert.ToInt32(Math.Floor(Duration.TotalHours)).ToString() + ":" + Duration.Minutes.ToString("00");
                     }
                     return strDuration;
                 }
@@ -1104,7 +1104,7 @@ namespace IxnoTo.EltaNix.Models.Visits
                     }
                     else
                     {
-                        strDuration = Convert.ToInt32(Math.Floor(Duration.TotalHours)).ToString() + ":" + Duration.Minutes.ToString();
+                        strDuration = Convert.ToInt32(Math.Floor(Duration.TotalHours)).ToString() + ":" + Duration.Minutes.ToString("00");
                     }
 
                     strDuration += " (" + Duration.TotalHours.ToString("###,##0.00") + " hours)";

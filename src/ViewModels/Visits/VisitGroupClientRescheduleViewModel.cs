@@ -113,7 +113,11 @@ namespace IxnoTo.EltaNix.ViewModels.Visits
                 AdmissionUID = _VisitGroupClient.AdmissionUID,
                 OriginalScheduleItemUID = _Visit.ScheduleItemUID,
                 NewScheduleItemUID = SelectedOption.ScheduleItemUID
-            })) return;
+            }))
+            {
+                IsBusy = false;
+                return;
+            }
             
             VisitGroupClientFactory.Delete(this.Database, _VisitGroupClient);
             await RoutingService.GoBack(false);

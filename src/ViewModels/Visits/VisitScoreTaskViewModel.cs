@@ -172,7 +172,7 @@ namespace IxnoTo.EltaNix.ViewModels.Visits
         }
 
 
-        public string DisplayDate => Date.ToLocalTime().ToString("M/d hh:mm tt");
+        public string DisplayDate => Date.ToString("M/d hh:mm tt");
 
         CarePlanInterventionScoringMethodValue? _SelectedValue;
 

@@ -13,7 +13,6 @@ public partial class VisitTaskScoreView : ContentView
     {
         InitializeComponent();
         BindingContext = _ViewModel;
-        IsVisible = _ViewModel.IsOpen;
-        _ViewModel.PropertyChanged += (s, e) => IsVisible = _ViewModel.IsOpen;
+        SetBinding(IsVisibleProperty, new Binding(nameof(VisitTaskScoreModalViewModel.IsOpen)));
     }
 }

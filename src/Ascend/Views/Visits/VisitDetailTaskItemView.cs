@@ -165,7 +165,7 @@ namespace IxnoTo.EltaNix.Views.Visits
                 var gesture = new TapGestureRecognizer();
                 gesture.Tapped += (object sender, TappedEventArgs e) =>
                 {
-                    if (sender is Label labelTapped && !string.IsNullOrWhiteSpace(labelTapped.AutomationId))
+                    if (sender is Label labelTapped && !string.IsNullOrWhiteSpace(labelTapped.AutomationId) && _VisitDetailViewModel.AllowTaskSelection)
                     {
                         var visitTaskIDString = labelTapped.AutomationId.Replace("lblTask", "").Replace("lblFreq", "");
                         if (!string.IsNullOrWhiteSpace(visitTaskIDString))
@@ -454,7 +454,7 @@ namespace IxnoTo.EltaNix.Views.Visits
             var stack = new VerticalStackLayout();
             stack.Add(MakeTaskLabelAndAction(checkbox));
 
-            if (_VisitDetailViewModel.AdmissionCarePlan?.TaskNoteRequirement != TaskNoteRequirementOptions.NotAvailable)
+            if ((_VisitDetailViewModel.AdmissionCarePlan?.TaskNoteRequirement ?? TaskNoteRequirementOptions.NotAvailable) != TaskNoteRequirementOptions.NotAvailable)
             {
                 _VisitTask.TaskNoteRequirement = _VisitDetailViewModel.AdmissionCarePlan?.TaskNoteRequirement ?? TaskNoteRequirementOptions.NotAvailable;
 

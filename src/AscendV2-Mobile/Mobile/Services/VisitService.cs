@@ -92,6 +92,7 @@ namespace IxnoTo.EltaNix.Services
             catch (System.Exception ex)
             {
                 ExceptionHandler.TrackError(ex);
+                return false;
             }
 
             return true;
@@ -160,6 +161,7 @@ namespace IxnoTo.EltaNix.Services
 
             if (!started)
             {
+                ClearCurrentVisit();
                 var alertService = Locator.Current.GetService<IAlertService>();
                 if (alertService != null)
                 {
@@ -362,7 +364,7 @@ namespace IxnoTo.EltaNix.Services
 
         public async Task<ClientAddress?> LookupAddress(Client client, GeoCoords coordinates)
         {
-            var mobileOptions = MobileSupportFactory.GetForEnterprise(this._Database, client.EnterpriseUID);
+            var mobileOptions = MobileSupportFactory.GetForEnterprise(this._Database, client?.EnterpriseUID ?? 0);
 
             ClientAddress? returnAddr = null;
             if (client != null)

@@ -114,6 +114,10 @@ namespace IxnoTo.EltaNix.ViewModels.Visits
                                     }
                                 });
                             }
+                            else
+                            {
+                                CheckOverAuthCallback(true, carePlan);
+                            }
                         }
                     }
                     else if (status.IsRemainingHoursCloseToEnd(support.RemainingHoursReminder))

@@ -27,6 +27,7 @@ namespace IxnoTo.EltaNix.ViewModels.Visits
             {
                 _ScoreModel = value;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(IsOpen));
             }
         }
 

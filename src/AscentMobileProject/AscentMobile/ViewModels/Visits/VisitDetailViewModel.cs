@@ -104,11 +104,11 @@ public class VisitDetailViewModel : BaseViewModel<Guid>, IVisitDetailViewModel
 
     public string VisitID
     {
-        get { return _Visit.ToString(); }
+        get { return _VisitID.ToString(); }
         set { _VisitID = new Guid(value); }
     }
     public bool ShowExceptionTypes { get; set; } = false;
-    private static bool _IsRunning = false;
+    private bool _IsRunning = false;
     public bool IsRunning
     {
         get { return _IsRunning; }
@@ -699,8 +699,8 @@ public class VisitDetailViewModel : BaseViewModel<Guid>, IVisitDetailViewModel
             {
                 Client client = ClientFactory.GetClient(Database, CurrentVisit.ClientUID, CurrentVisit.EnterpriseUID);
                 _CurrentClient = client;
-                clientID = client.ClientUID;
-                enterpriseID = client.EnterpriseUID;
+                clientID = client?.ClientUID ?? 0;
+                enterpriseID = client?.EnterpriseUID ?? 0;
             }
             if (_CurrentClient != null)
             {
@@ -1300,7 +1300,7 @@ public class VisitDetailViewModel : BaseViewModel<Guid>, IVisitDetailViewModel
     {
 
         ILocationService service = Locator.Current.GetService<ILocationService>();
-        return service.GetGeoCoordinatesAsync(false, clientUID, enterpriseUID, maxDistance, _CancellationToken.Token);
+        return service.GetGeoCoordinatesAsync(quickCheck, clientUID, enterpriseUID, maxDistance, _CancellationToken.Token);
     }
     public Task<bool> ValidateLocation()
     {
@@ -1654,7 +1654,7 @@ public class VisitDetailViewModel : BaseViewModel<Guid>, IVisitDetailViewModel
             catch (Exception ex)
             {
                 ExceptionHandler.TrackError(ex, "EndTime", "Unable to set End Time");
-                retval = false;
+                return false;
             }
         }
         _Visit.EVVState = newState;

@@ -164,6 +164,9 @@ namespace IxnoTo.EltaNix.Models.Visits
                 if (IsNarrative)
                     return;
 
+                if (string.IsNullOrWhiteSpace(StringValue))
+                    StringValue = "0";
+
                 if (!string.IsNullOrWhiteSpace(StringValue))
                 {
                     try
@@ -207,6 +210,9 @@ namespace IxnoTo.EltaNix.Models.Visits
                     return;
 
                 decimal v = 0;
+
+                if (string.IsNullOrWhiteSpace(StringValue))
+                    StringValue = "0";
 
                 if (!string.IsNullOrWhiteSpace(StringValue))
                 {

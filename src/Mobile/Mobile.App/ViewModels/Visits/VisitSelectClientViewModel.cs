@@ -357,7 +357,7 @@ namespace IxnoTo.EltaNix.ViewModels.Visits
                             }
                         }
                         // Now add the care plans
-                        if (!carePlans.Where(x => x.CarePlanUID == defaultCarePlan.CarePlanUID).Any())
+                        if (defaultClientCarePlan != null && !carePlans.Where(x => x.CarePlanUID == defaultCarePlan.CarePlanUID).Any())
                         {
                             defaultPlans.Add(defaultClientCarePlan);
                             defaultClientCarePlan.AdmissionUID = defaultCarePlan.AdmissionUID;
@@ -366,7 +366,7 @@ namespace IxnoTo.EltaNix.ViewModels.Visits
                     }
                 }
 
-                _AuthorizationStatuses = await Task.Run(() => AuthorizationUtilizationHelper.CalculateAuthorizationUtialization(Database, Enterprise, AuthenticationService.CurrentUser, carePlans != null && carePlans.Any() ? carePlans.ToArray() : defaultPlans.ToArray()));
+                _AuthorizationStatuses = await Task.Run(() => AuthorizationUtilizationHelper.CalculateAuthorizationUtialization(Database, Enterprise, AuthenticationService.CurrentUser, carePlans.Concat(defaultPlans).ToArray()));
                 _AuthorizationStatuses
                     .Join(
                         admissions,
@@ -568,7 +568,14 @@ namespace IxnoTo.EltaNix.ViewModels.Visits
             var locationTaskCompletionSource = new TaskCompletionSource<bool>();
             MainThread.InvokeOnMainThreadAsync(async () =>
             {
-                locationTaskCompletionSource.SetResult(await _LocationService.IsLocationEnabled(_CancellationToken.Token));
+                try
+                {
+                    locationTaskCompletionSource.SetResult(await _LocationService.IsLocationEnabled(_CancellationToken.Token));
+                }
+                catch (Exception ex)
+                {
+                    locationTaskCompletionSource.SetException(ex);
+                }
             });
             return locationTaskCompletionSource.Task;
 

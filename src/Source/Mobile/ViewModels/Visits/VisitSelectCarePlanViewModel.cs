@@ -45,7 +45,7 @@ namespace IxnoTo.EltaNix.ViewModels.Visits
 
         IRoutingService _RouterService;
         
-        private static bool _IsRunning = false;
+        private bool _IsRunning = false;
 
         private MobileSupport _Enterprise = null;
 
@@ -244,7 +244,7 @@ namespace IxnoTo.EltaNix.ViewModels.Visits
 
 		public Task<GeoCoords> GetLocation(bool quickCheck, int clientUID, int enterpriseUID, int maxDistance)
 		{
-			return _LocationService.GetGeoCoordinatesAsync( false, clientUID, enterpriseUID, maxDistance, _CancellationToken.Token);
+			return _LocationService.GetGeoCoordinatesAsync( quickCheck, clientUID, enterpriseUID, maxDistance, _CancellationToken.Token);
 		}
       
         public async Task<bool> CalculateGeofenceBackground(bool currentVisitOnly)
