@@ -39,6 +39,21 @@ namespace IxnoTo.EltaNix.Tests
         }
 
         [Fact]
+        public void GeofenceFollowsTheGPSAlsoAfterReturningToTheSchedule()
+        {
+            var schedule = OpenSchedule(AliceHome);
+            Run("go ///MainPage");
+            Run("wait 11");
+            Run("tap OpenScheduleCommand");
+            Assert.True(schedule.ScheduleItems.Single(s => s.ScheduleItemUID == 7001).IsInRange);
+
+            Run("gps 40.5000 -83.5000");
+            Run("wait 11");
+
+            Assert.False(schedule.ScheduleItems.Single(s => s.ScheduleItemUID == 7001).IsInRange);
+        }
+
+        [Fact]
         public void ScheduledVisitOutsideTheGeofenceIsRefused()
         {
             var schedule = OpenSchedule("40.5000 -83.5000");
@@ -64,6 +79,20 @@ namespace IxnoTo.EltaNix.Tests
             Assert.Empty(shifts.ScheduleItems);
             Run("go ScheduleListPage");
             Assert.Contains(schedule.ScheduleItems, s => s.ScheduleItemUID == 7005 && s.ClientName == "Carol White");
+        }
+
+        [Fact]
+        public void ShiftAssignmentWithTheServerDownLeavesTheListReady()
+        {
+            OpenSchedule(AliceHome);
+            Run("go AvailableShiftsPage");
+            var shifts = ViewModel<AvailableShiftsViewModel>();
+            StopServer();
+
+            Run($"tap AssignScheduleCommand {SyncID(7005)}");
+
+            Assert.False(shifts.IsBusy);
+            Assert.Single(shifts.ScheduleItems);
         }
     }
 }

@@ -1,3 +1,4 @@
+using IxnoTo.EltaNix.Models;
 using IxnoTo.EltaNix.Models.Visits;
 using IxnoTo.EltaNix.ViewModels.Visits;
 
@@ -62,14 +63,14 @@ namespace IxnoTo.EltaNix.Tests
             Assert.Null(VisitFactory.GetCurrentVisit(Database, 501, 100, false));
         }
 
-        /// <summary>A visit the worker did this week, on the first seeded visit's admission or on another.</summary>
-        private void AddWorkedVisit(int admissionUID = 0)
+        /// <summary>A visit the worker did this week (or at the given start, for an hour), on the first seeded visit's admission or on another.</summary>
+        private void AddWorkedVisit(int admissionUID = 0, DateTime? start = null)
         {
             var weekStart = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek);
             var worked = (Newtonsoft.Json.Linq.JObject)Store.Visits.Values.First().DeepClone();
             worked["Id"] = Guid.NewGuid();
-            worked["VisitStart"] = DateTime.Now.AddHours(-1) > weekStart ? DateTime.Now.AddHours(-1) : weekStart;
-            worked["VisitEnd"] = DateTime.Now.AddSeconds(-5);
+            worked["VisitStart"] = start ?? (DateTime.Now.AddHours(-1) > weekStart ? DateTime.Now.AddHours(-1) : weekStart);
+            worked["VisitEnd"] = start?.AddHours(1) ?? DateTime.Now.AddSeconds(-5);
             if (admissionUID > 0)
             {
                 worked["AdmissionUID"] = admissionUID;
@@ -91,6 +92,26 @@ namespace IxnoTo.EltaNix.Tests
             Run("wait 2");
 
             Assert.Equal("//VisitDetailPage", Route);
+        }
+
+        [Fact]
+        public void HoursAcrossAllProgramsCountFromTheWorkersOwnWeekStart()
+        {
+            // The worker's week starts some days before today (never on Sunday's day count), with a visit on each side of its start.
+            var today = (int)DateTime.Today.DayOfWeek;
+            var daysBack = today == 4 ? 3 : 4;
+            var weekStart = DateTime.Today.AddDays(-daysBack);
+            Store.Support["HourThresholdType"] = (int)MobileSupport.HourThresholdTypes.AcrossAllProgramTypes;
+            Store.Tables["WorkWeeks"].Single(w => (int)w["WorkerUID"] == 501)["WorkWeekStartDay"] = (int)weekStart.DayOfWeek;
+            AddWorkedVisit(start: weekStart.AddHours(1));
+            AddWorkedVisit(start: weekStart.AddHours(-12));
+
+            var select = SelectClientAt("39.9612 -82.9988");
+
+            var hours = VisitFactory.GetHoursWorked(Database, weekStart, weekStart.AddDays(7), 501, 100, 0, false, true);
+            var sundayWeek = DateTime.Today.AddDays(-today);
+            Assert.NotEqual(VisitFactory.GetHoursWorked(Database, sundayWeek, sundayWeek.AddDays(7), 501, 100, 0, false, true), hours);
+            Assert.Equal(hours, select.Clients.Single(c => c.ClientUID == 1001).CurrentHoursWorkedWeek);
         }
 
         [Fact]

@@ -46,13 +46,15 @@ namespace IxnoTo.EltaNix.Tests
         }
 
         [Fact]
-        public void SyncPurgesVisitsOlderThanAMonthAndScheduleItemsBeforeYesterday()
+        public void SyncPurgesVisitsAndScheduleItemsOlderThanAMonth()
         {
             Login();
             var old = new IxnoTo.EltaNix.Models.Visits.Visit { Id = Guid.NewGuid(), WorkerUID = 501, EnterpriseUID = 100, VisitStart = DateTime.Today.AddDays(-40) };
             Database.Connection.Insert(old);
-            var past = new ScheduleItem { SyncID = Guid.NewGuid(), WorkerUID = 501, EnterpriseUID = 100, StartDate = DateTime.Today.AddDays(-3), ScheduleStatus = ScheduleItem.ScheduleStatuses.Scheduled };
+            var past = new ScheduleItem { SyncID = Guid.NewGuid(), WorkerUID = 501, EnterpriseUID = 100, StartDate = DateTime.Today.AddDays(-40), ScheduleStatus = ScheduleItem.ScheduleStatuses.Scheduled };
             Database.Connection.Insert(past);
+            var recent = new ScheduleItem { SyncID = Guid.NewGuid(), WorkerUID = 501, EnterpriseUID = 100, StartDate = DateTime.Today.AddDays(-3), ScheduleStatus = ScheduleItem.ScheduleStatuses.Scheduled };
+            Database.Connection.Insert(recent);
 
             Run("set SelectedAssignmentType AssignmentTypes[0]");
             Run("tap ContinueCommand");
@@ -60,6 +62,7 @@ namespace IxnoTo.EltaNix.Tests
 
             Assert.Null(IxnoTo.EltaNix.Models.Visits.VisitFactory.GetVisitForTransactionID(Database, old.Id));
             Assert.Null(ScheduleItemFactory.GetForScheduleItemID(Database, past.SyncID));
+            Assert.NotNull(ScheduleItemFactory.GetForScheduleItemID(Database, recent.SyncID));
             Assert.NotNull(ScheduleItemFactory.GetForScheduleItemID(Database, SyncID(7001)));
         }
     }

@@ -161,7 +161,7 @@ namespace IxnoTo.EltaNix.Common.Utilities
         /// <param name="range"></param>
         public bool Overlaps(DateRange range)
         {
-            return !(range.EndDate < StartDate || range.StartDate > EndDate);
+            return !(range.EndDate <= StartDate || range.StartDate >= EndDate);
         }
 
         #endregion

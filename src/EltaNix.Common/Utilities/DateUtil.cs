@@ -50,7 +50,7 @@ namespace IxnoTo.EltaNix.Common.Utilities
             {
                 // If end date2 is before the start date1, then there is no intersection so return a non date range
                 if (endDate2.HasValue && endDate2.Value < startDate1)
-                    return new DateRange(endDate2.Value, cmpStart);
+                    return new DateRange(startDate1, endDate2.Value);
 
                 // Start date1 is the larger so use that
                 cmpStart = startDate1;

@@ -11,6 +11,8 @@ public partial class ScheduleListPage : ContentPage
 {
     internal ScheduleListViewModel ViewModel { get; set; } = new();
     private bool _StopTimer = false;
+    private bool _TimerEnded = false;
+    private Func<bool> _Tick;
     private const int REFRESH_TIME = 10;
 
     public ScheduleListPage()
@@ -23,7 +25,7 @@ public partial class ScheduleListPage : ContentPage
 
         try
         {
-            Dispatcher.StartTimer(TimeSpan.FromSeconds(REFRESH_TIME), () =>
+            Dispatcher.StartTimer(TimeSpan.FromSeconds(REFRESH_TIME), _Tick = () =>
             {
                 if (!_StopTimer)
                 {
@@ -34,6 +36,7 @@ public partial class ScheduleListPage : ContentPage
                     });
                 }
 
+                _TimerEnded = _StopTimer;
                 return !_StopTimer;
             });
         }
@@ -53,6 +56,11 @@ public partial class ScheduleListPage : ContentPage
         });
 
         _StopTimer = false;
+        if (_TimerEnded)
+        {
+            _TimerEnded = false;
+            Dispatcher.StartTimer(TimeSpan.FromSeconds(REFRESH_TIME), _Tick);
+        }
     }
 
     protected override void OnDisappearing()

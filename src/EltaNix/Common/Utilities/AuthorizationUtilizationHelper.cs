@@ -33,6 +33,8 @@ namespace IxnoTo.EltaNix.Common.Utilities
                 if (workerPayrollWorkWeeks.Length > 0)
                 {
                     workerPayrollWorkWeek = workerPayrollWorkWeeks[0];
+                    WorkWeekStartDay = (DayOfWeek)workerPayrollWorkWeek.WorkWeekStartDay;
+                    WorkWeekStartTime = workerPayrollWorkWeek.WorkWeekStartTime;
                     DateTime WorkWeekDateStart = DateUtil.GetWorkWeekStartDate(DateTime.Today, WorkWeekStartDay, WorkWeekStartTime);
                     DateTime WorkWeekDateEnd = WorkWeekDateStart.AddDays(7);
                     CurrentHoursWorkedWeek = VisitFactory.GetHoursWorked(database, WorkWeekDateStart, WorkWeekDateEnd, currentUser.WorkerUID, currentUser.EnterpriseUID, 0, false, true);
@@ -161,6 +163,8 @@ namespace IxnoTo.EltaNix.Common.Utilities
                 if (workerPayrollWorkWeeks.Length > 0)
                 {
                     workerPayrollWorkWeek = workerPayrollWorkWeeks[0];
+                    WorkWeekStartDay = (DayOfWeek)workerPayrollWorkWeek.WorkWeekStartDay;
+                    WorkWeekStartTime = workerPayrollWorkWeek.WorkWeekStartTime;
                     DateTime WorkWeekDateStart = DateUtil.GetWorkWeekStartDate(DateTime.Today, WorkWeekStartDay, WorkWeekStartTime);
                     DateTime WorkWeekDateEnd = WorkWeekDateStart.AddDays(7);
                     DateTime administrativeDayStart = DateTime.Today.AddMilliseconds(WorkWeekStartTime);

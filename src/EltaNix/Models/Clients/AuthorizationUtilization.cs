@@ -190,7 +190,7 @@ namespace IxnoTo.EltaNix.Models.Clients
         {
             get
             {
-                if (UnitOfMeasureDescription == "BU")
+                if ((BillingUnitsPerServiceUnit > 0) && (UnitOfMeasureDescription == "BU"))
                 {
                     return "HR";
                 }

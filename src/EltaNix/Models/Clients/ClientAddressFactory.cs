@@ -8,7 +8,7 @@ public class ClientAddressFactory
 	public static List<ClientAddress> GetForClient(IDatabaseConnection database, int clientUID, int enterpriseUID, DateTime effectiveDate)
 	{
 		List<ClientAddress> clientAddress = new List<ClientAddress>();
-		var addresses = database.Connection.Table<ClientAddress>().Where(x => x.EntityUID == clientUID && x.EnterpriseUID == enterpriseUID && x.EntityType == 9 && x.StartDate <= effectiveDate);
+		var addresses = database.Connection.Table<ClientAddress>().Where(x => x.EntityUID == clientUID && x.EnterpriseUID == enterpriseUID && x.EntityType == 9 && (x.StartDate == null || x.StartDate <= effectiveDate));
 
 		foreach (var address in addresses)
 		{

@@ -14,7 +14,7 @@ public class ClientPhoneFactory
         {
             if (phone.StartDate.HasValue)
             {
-                if (phone.StartDate.Value >= effectiveDate)
+                if (phone.StartDate.Value > effectiveDate)
                     continue;
             }
             if (phone.EndDate.HasValue)

@@ -282,14 +282,14 @@ namespace IxnoTo.EltaNix.Models.Scheduling
 
                     foreach (var pref in this.SchedulingPreferences)
                     {
-                        if (s.Length > 0)
+                        if (s.Length > 0 && string.IsNullOrWhiteSpace(pref.TextPreference))
                         {
                             s.Append(", ");
                         }
 
                         if (!string.IsNullOrWhiteSpace(pref.TextPreference))
                         {
-                            specialInfo = pref.TextPreference;
+                            specialInfo += (specialInfo.Length > 0 ? ", " : "") + pref.TextPreference;
                         }
                         else
                         {
@@ -338,7 +338,20 @@ namespace IxnoTo.EltaNix.Models.Scheduling
         }
 
         [JsonIgnore, Ignore]
-        public bool CheckedGPSRange { get; set; }
+        public bool CheckedGPSRange
+        {
+            get => this._CheckedGPSRange;
+            set
+            {
+                if (this._CheckedGPSRange != value)
+                {
+                    this._CheckedGPSRange = value;
+                    this.OnPropertyChanged(nameof(GeofenceIcon));
+                    this.OnPropertyChanged(nameof(CanStart));
+                }
+            }
+        }
+        private bool _CheckedGPSRange;
 
         [JsonIgnore, Ignore]
         public long GeofenceDistance

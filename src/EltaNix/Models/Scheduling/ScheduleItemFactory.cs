@@ -81,7 +81,7 @@ namespace IxnoTo.EltaNix.Models.Scheduling
 
             try
             {
-                var dt = DateTime.Today.AddDays(-1);
+                var dt = DateTime.Today.AddMonths(-1);
 
                 foreach (var scheduleItem in database.Connection.Table<ScheduleItem>().Where(x => x.StartDate < dt))
                 {

@@ -106,7 +106,7 @@ namespace IxnoTo.EltaNix.ViewModels.Schedules
             {
                 ExceptionHandler.TrackError(ex);
             }
-            return true;
+            return false;
         }
 
         private void NotifyPropertyChanged()
@@ -117,7 +117,18 @@ namespace IxnoTo.EltaNix.ViewModels.Schedules
         public async void AssignVisit(Guid id)
         {
             IsBusy = true;
-            ThreadPool.QueueUserWorkItem(new WaitCallback(async (object o) => await ExecuteAssign(id)));
+            MainThread.BeginInvokeOnMainThread(async () =>
+            {
+                try
+                {
+                    await ExecuteAssign(id);
+                }
+                catch (Exception ex)
+                {
+                    ExceptionHandler.TrackError(ex);
+                    IsBusy = false;
+                }
+            });
         }
         private async Task<bool> ExecuteAssign(Guid id)
         {

@@ -69,7 +69,7 @@ public partial class ClientDetailPage : ContentPage
             }
             // Clear the selection so the same address can be tapped again
             lvwAddresses.SelectedItem = null;
-            var query = $"{address.Street1} {address.Street2} {address.City} {address.State} {address.Zip}".Replace("  ", " ").Replace(" ", "+");
+            var query = Uri.EscapeDataString(string.Join(" ", $"{address.Street1} {address.Street2} {address.City} {address.State} {address.Zip}".Split(' ', StringSplitOptions.RemoveEmptyEntries))).Replace("%20", "+");
             await Launcher.OpenAsync($"geo:0,0?q={query}");
         }
     }

@@ -212,7 +212,15 @@ namespace IxnoTo.EltaNix.ViewModels.Schedules
 
             var locationTaskCompletionSource = new TaskCompletionSource<GeoCoords>(TaskCreationOptions.RunContinuationsAsynchronously);
             Microsoft.Maui.Dispatching.Dispatcher.GetForCurrentThread().Dispatch(async () => {
-               locationTaskCompletionSource.SetResult(await locationService.GetGeoCoordinatesAsync(false, clientUID, enterpriseUID, maxDistance, _CancellationToken.Token));
+                try
+                {
+                    locationTaskCompletionSource.SetResult(await locationService.GetGeoCoordinatesAsync(quickCheck, clientUID, enterpriseUID, maxDistance, _CancellationToken.Token));
+                }
+                catch (Exception ex)
+                {
+                    ExceptionHandler.TrackError(ex);
+                    locationTaskCompletionSource.SetResult(new GeoCoords() { IsEnabled = false });
+                }
             });
 
             return locationTaskCompletionSource.Task;
@@ -231,6 +239,8 @@ namespace IxnoTo.EltaNix.ViewModels.Schedules
             }
             else
             {
+                if (_Enterprise?.AllowClockInOutsideFence == true)
+                    _GPSCompleted = true;
                 SetRunning(false);
             }
             return true;            
@@ -272,7 +282,7 @@ namespace IxnoTo.EltaNix.ViewModels.Schedules
                 }
                 else
                 {
-                    gpsRange = _Enterprise.GPSMaxRange;
+                    gpsRange = _Enterprise?.GPSMaxRange ?? 0;
                 }
 
                 si.CheckedGPSRange = true;

@@ -474,7 +474,7 @@ namespace IxnoTo.EltaNix.Models.Clients
                             {
                                 if (info.Hours < 4)
                                 {
-                                    result = true;
+                                    result = false;
                                 }
                             }
                         }

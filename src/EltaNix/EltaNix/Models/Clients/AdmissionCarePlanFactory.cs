@@ -157,6 +157,7 @@ namespace IxnoTo.EltaNix.Models.Clients
 				case CarePlanTypes.ISP:
 					foreach(AdmissionCarePlanGoal g in admissionCarePlan.Goals)
 					{
+						g.Interventions?.ForEach(i => database.Connection.Delete(i));
 						database.Connection.Delete(g);
 					}
 					break;

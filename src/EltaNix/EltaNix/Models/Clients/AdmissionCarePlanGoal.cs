@@ -55,7 +55,7 @@ namespace IxnoTo.EltaNix.Models.Clients
 		}
 		public bool HasInterventions()
 		{
-			bool result = _Interventions?.Count > 0;
+			bool result = Interventions?.Count > 0;
 			return result;
 		}
 	}

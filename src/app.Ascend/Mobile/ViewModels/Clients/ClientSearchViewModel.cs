@@ -99,7 +99,7 @@ namespace IxnoTo.EltaNix.ViewModels.Clients
 					{
 						tempList.Add(t);
 					}
-					_CacheClients = ccClients;
+					_CacheClients = tempList.ToList();
 				}
 				catch (Exception ex)
 				{
