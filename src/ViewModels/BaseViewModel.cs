@@ -287,7 +287,14 @@ namespace IxnoTo.EltaNix.ViewModels
             {
                 MainThread.InvokeOnMainThreadAsync(async () =>
                 {
-                    locationTaskCompletionSource.SetResult(await Locator.Current.GetService<ILocationService>().IsLocationEnabled(new CancellationToken()));
+                    try
+                    {
+                        locationTaskCompletionSource.SetResult(await Locator.Current.GetService<ILocationService>().IsLocationEnabled(new CancellationToken()));
+                    }
+                    catch (Exception ex)
+                    {
+                        locationTaskCompletionSource.SetException(ex);
+                    }
                 });
             }
             catch (Exception ex)

@@ -58,11 +58,21 @@ namespace Microsoft.Maui.ApplicationModel
 
     public static class Launcher
     {
+        /// <summary>Like the device's launcher, fails the returned task when the text is no absolute URI.</summary>
         public static Task<bool> OpenAsync(string uri)
         {
+            if (!Uri.TryCreate(uri, UriKind.Absolute, out _))
+            {
+                return Task.FromException<bool>(new UriFormatException($"Invalid URI: {uri}"));
+            }
             Device.Show("launch", uri);
             return Task.FromResult(true);
         }
+    }
+
+    public static class AppInfo
+    {
+        public static void ShowSettingsUI() => Device.Show("settings", "the app's settings");
     }
 
     public static class Browser

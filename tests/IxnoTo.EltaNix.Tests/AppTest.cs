@@ -32,6 +32,7 @@ namespace IxnoTo.EltaNix.Tests
             CrossFingerprint.Current = new DeviceFingerprint();
             Microsoft.Maui.Storage.Preferences.Clear();
             Page.AlertAnswer = true;
+            Microsoft.Maui.ApplicationModel.Permissions.Answer = Microsoft.Maui.ApplicationModel.PermissionStatus.Granted;
             // The apps of earlier tests still live in this process: their views must not hear this app's messages.
             CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Reset();
             Phone.Start(DataDirectory);

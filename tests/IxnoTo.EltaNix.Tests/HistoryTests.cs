@@ -24,7 +24,9 @@ namespace IxnoTo.EltaNix.Tests
             Run($"tap lblTask{task.VisitTaskID}");
             Assert.Equal(wasChecked, task.IsChecked);
 
-            Run("go ///VisitHistoryPage?PageType=11");
+            Run("go ///MainPage");
+            Run("tap PendingVisitsCommand");
+            Assert.Equal("//VisitHistoryPage", Route);
             Assert.Equal(VisitFactory.GetPendingSync(Database, 501, 100).Count, ViewModel<VisitHistoryViewModel>().Visits.Count);
 
             Run("go ///MainPage");

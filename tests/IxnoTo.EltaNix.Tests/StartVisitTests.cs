@@ -137,6 +137,18 @@ namespace IxnoTo.EltaNix.Tests
         }
 
         [Fact]
+        public void WithoutLocationPermissionTheAppsSettingsOpen()
+        {
+            Microsoft.Maui.ApplicationModel.Permissions.Answer = Microsoft.Maui.ApplicationModel.PermissionStatus.Denied;
+            var select = SelectClientAt("39.9612 -82.9988");
+            Assert.StartsWith("Make sure location services is enabled", select.ConfirmationModel.Message);
+
+            Run("tap OkButton_Clicked");
+
+            Assert.Contains("[settings] the app's settings", Phone.Lines);
+        }
+
+        [Fact]
         public void ClientOutOfRangeIsRefused()
         {
             SelectClientAt("40.5000 -83.5000");

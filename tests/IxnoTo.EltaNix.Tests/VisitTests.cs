@@ -71,7 +71,11 @@ namespace IxnoTo.EltaNix.Tests
             Run("set SelectedModifiedStartReason ModificationReasons[1]");
 
             Run("tap CancelVisitCommand");
-            Run("tap OkButton_Clicked");
+            Run("tap CancelCommand");
+            Assert.Equal("//VisitDetailPage", Route);
+            Run("tap Options");
+            Run("tap CancelVisitCommand");
+            Run("tap OkCommand");
 
             Assert.Equal("//MainPage", Route);
             Assert.Equal(Visit.EVVStates.Cancelled, Stored(visit.CurrentVisit.Id).EVVState);

@@ -47,7 +47,7 @@ namespace IxnoTo.EltaNix.Services
             else
             {
                 user = UserFactory.GetForSyncID(database, userSyncID);
-                if (!string.IsNullOrWhiteSpace(user.Token))
+                if (!string.IsNullOrWhiteSpace(user?.Token))
                 {
                     httpClient.SetToken(user.Token);
                 }
@@ -371,7 +371,7 @@ namespace IxnoTo.EltaNix.Services
                                             // remove any care plans that are not in the response and are for any clients in the response
                                             foreach (var defaultCarePlan in existing.Where(x => !x.IsUpdated))
                                             {
-                                                if (response.Clients.Where(x => x.SyncID == defaultCarePlan.ClientSyncID).Any())
+                                                if (response.Clients != null && response.Clients.Where(x => x.SyncID == defaultCarePlan.ClientSyncID).Any())
                                                     database.Connection.Delete(defaultCarePlan);
                                             }
                                         }
@@ -688,9 +688,14 @@ namespace IxnoTo.EltaNix.Services
                                     else
                                     {
                                         ExceptionHandler.TrackErrorEvent("ServerSyncSerivce.RunSync", "Message", "response is null or error");
+                                        retval = false;
                                     }
                                 }
-                                catch (Exception) { }
+                                catch (Exception ex)
+                                {
+                                    ExceptionHandler.TrackError(ex);
+                                    retval = false;
+                                }
                             }
                         }
                         analyticsService.TrackEvent("Sync Completed", new Dictionary<string, string> { { "Time", DateTime.Now.ToString() } }, true);

@@ -54,12 +54,12 @@ public class NotificationManagerService: ILocalNotificationManagerService
         SendNotificationInternal(title, message, notifyTime, visitId);
     }
 
-    void SendNotificationInternal(string title, string message, DateTime? notifyTime = null, Guid? visitId = null)
+    async void SendNotificationInternal(string title, string message, DateTime? notifyTime = null, Guid? visitId = null)
     {
         var alarmManager = Microsoft.Maui.ApplicationModel.Platform.AppContext.GetSystemService(Context.AlarmService) as AlarmManager;
 
-        bool canScheduleAlarms = OperatingSystem.IsAndroidVersionAtLeast(31) && alarmManager.CanScheduleExactAlarms();
-        bool hasNotificationPermission = Permissions.RequestAsync<NotificationPermission>().Result == PermissionStatus.Granted;
+        bool canScheduleAlarms = !OperatingSystem.IsAndroidVersionAtLeast(31) || alarmManager.CanScheduleExactAlarms();
+        bool hasNotificationPermission = await Permissions.RequestAsync<NotificationPermission>() == PermissionStatus.Granted;
 
         // Cant schedule or show notification right now
         if (!canScheduleAlarms && !hasNotificationPermission)

@@ -29,7 +29,7 @@ namespace IxnoTo.EltaNix.Services.Location
         /// </summary>
         public void OpenSettings()
         {
-            Launcher.OpenAsync("android.settings.LOCATION_SOURCE_SETTINGS");
+            AppInfo.ShowSettingsUI();
         }
     }
 }

@@ -102,7 +102,7 @@ namespace IxnoTo.EltaNix.Services
 			try
 			{
 				var content = new StringContent(JsonConvert.SerializeObject(data), System.Text.Encoding.UTF8, "application/json");
-				var result = this.PostAsync(uri, content).GetAwaiter().GetResult();
+				var result = await this.PostAsync(uri, content);
 
 				if (result.IsSuccessStatusCode)
 				{

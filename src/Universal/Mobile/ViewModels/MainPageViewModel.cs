@@ -184,11 +184,11 @@ namespace IxnoTo.EltaNix.ViewModels
             return true;
         }
 
-        private void InitializeData()
+        private async void InitializeData()
         {
             try
             {
-                LoadData();
+                await LoadData();
                 OnPropertyChanged(null);
             }
             catch(Exception ex)
@@ -340,7 +340,7 @@ namespace IxnoTo.EltaNix.ViewModels
 
         public void OpenPendingVisits()
         {
-            _RoutingService.NavigateTo($"VisitDetailPage?VisitID={_CurrentVisit.Id}", true).ContinueWith((x) =>
+            _RoutingService.NavigateTo("VisitHistoryPage?PageType=11", true).ContinueWith((x) =>
             {
 
             });
@@ -456,10 +456,10 @@ namespace IxnoTo.EltaNix.ViewModels
                         _LastSyncTime = user.LastSyncTime;
                     } 
 
-                    _PendingVisitCount = await Task.Run(() => VisitFactory.GetPendingSync(Database, user.WorkerUID, user.EnterpriseUID).Count); 
-                    _ExceptionCount = await Task.Run(() => VisitFactory.GetIncomplete(Database, user.WorkerUID, user.EnterpriseUID).Count);
+                    _PendingVisitCount = await Task.Run(() => VisitFactory.GetPendingSync(Database, AuthenticationService.CurrentUser.WorkerUID, AuthenticationService.CurrentUser.EnterpriseUID).Count); 
+                    _ExceptionCount = await Task.Run(() => VisitFactory.GetIncomplete(Database, AuthenticationService.CurrentUser.WorkerUID, AuthenticationService.CurrentUser.EnterpriseUID).Count);
 
-                    var mobileSupport = MobileSupportFactory.GetForEnterprise(Database, user.EnterpriseUID);
+                    var mobileSupport = MobileSupportFactory.GetForEnterprise(Database, AuthenticationService.CurrentUser.EnterpriseUID);
 
                     if(mobileSupport != null)
                     {                        

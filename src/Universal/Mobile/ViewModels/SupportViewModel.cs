@@ -32,6 +32,7 @@ namespace IxnoTo.EltaNix.ViewModels
                 }
                 catch(Exception ex)
                 {
+                    _Enterprise = new MobileSupport();
                     ExceptionHandler.TrackError(ex);
                 }
             }

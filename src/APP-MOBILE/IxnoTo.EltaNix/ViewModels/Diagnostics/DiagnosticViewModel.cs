@@ -292,7 +292,14 @@ namespace IxnoTo.EltaNix.ViewModels.Diagnostics
             var locationTaskCompletionSource = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             MainThread.InvokeOnMainThreadAsync(async () =>
             {
-                locationTaskCompletionSource.SetResult(await LocationService.IsLocationEnabled(CancellationToken.None));
+                try
+                {
+                    locationTaskCompletionSource.SetResult(await LocationService.IsLocationEnabled(CancellationToken.None));
+                }
+                catch (Exception ex)
+                {
+                    locationTaskCompletionSource.SetException(ex);
+                }
             });
 
             return locationTaskCompletionSource.Task;
@@ -305,7 +312,14 @@ namespace IxnoTo.EltaNix.ViewModels.Diagnostics
             var locationTaskCompletionSource = new TaskCompletionSource<GeoCoords>(TaskCreationOptions.RunContinuationsAsynchronously);
             MainThread.InvokeOnMainThreadAsync(async () =>
             {
-                locationTaskCompletionSource.SetResult(await LocationService.GetGeoCoordinatesAsync(false, 0, 0, 0, CancellationToken.None));
+                try
+                {
+                    locationTaskCompletionSource.SetResult(await LocationService.GetGeoCoordinatesAsync(false, 0, 0, 0, CancellationToken.None));
+                }
+                catch (Exception ex)
+                {
+                    locationTaskCompletionSource.SetException(ex);
+                }
             });
 
             return locationTaskCompletionSource.Task;
@@ -343,6 +357,7 @@ namespace IxnoTo.EltaNix.ViewModels.Diagnostics
             {
                 ConnectionTestResults ctr = new ConnectionTestResults();
                 ctr.Status = ConnectionTestResults.ConnectionTestStatus.Exception;
+                AscendServerStatus = "Test Failed";
                 OnPropertyChanged(null);
 
                 return ctr;

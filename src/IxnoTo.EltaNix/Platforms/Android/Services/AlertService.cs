@@ -102,7 +102,7 @@ public class AlertService : IAlertService
             };
 
             var dismissTime = TimeSpan.FromSeconds(DEFAULT_ALERT_SECONDS);
-            var snackbar = CommunityToolkit.Maui.Alerts.Snackbar.Make(message, afterHideCallback, "OK", dismissTime, options);
+            var snackbar = CommunityToolkit.Maui.Alerts.Snackbar.Make(message, afterHideCallback, buttonText, dismissTime, options);
             await snackbar.Show(cancellationTokenSource.Token);
 
             return true;

@@ -25,8 +25,8 @@ namespace IxnoTo.EltaNix.ViewModels.Common
 
 		public ConfirmationViewModel()
 		{
-			OkCommand = new RelayCommand(Cancel);
-			CancelCommand = new RelayCommand(Ok);
+			OkCommand = new RelayCommand(Ok);
+			CancelCommand = new RelayCommand(Cancel);
 		}
 
 		public bool ShowMessageTitle
@@ -175,6 +175,7 @@ namespace IxnoTo.EltaNix.ViewModels.Common
 				OkAction = confirmAction;
 				TextColor = Colors.Red;
 				IsOpen = true;
+				OnPropertyChanged(nameof(ShowMessageTitle));
 			});
 		}
 	}

@@ -82,6 +82,8 @@ namespace IxnoTo.EltaNix.ViewModels.Common
 				OnPropertyChanged(nameof(MinLength));		
 				OnPropertyChanged(nameof(HasMaxLength));
 				OnPropertyChanged(nameof(HasMinLength));
+				OnPropertyChanged(nameof(MinLengthMet));
+				OnPropertyChanged(nameof(NotMinLengthMet));
 			});
 		}
 
