@@ -13,6 +13,7 @@ namespace IxnoTo.EltaNix
 {
     /// <summary>
     /// The app's shell: the pages reached from the top (with "///"), the flyout menu, and the pages pushed on top.
+    /// A page that is also a top item is pushed under its own route name, so that no route is ambiguous.
     /// </summary>
     public class AppShell : Shell
     {
@@ -45,10 +46,10 @@ namespace IxnoTo.EltaNix
             Routing.RegisterRoute(nameof(PasswordRecoveryPage), typeof(PasswordRecoveryPage));
             Routing.RegisterRoute(nameof(DiagnosticPage), typeof(DiagnosticPage));
             Routing.RegisterRoute(nameof(EnableBiometricAuthenticationPage), typeof(EnableBiometricAuthenticationPage));
-            Routing.RegisterRoute(nameof(DeviceConfigurationPage), typeof(DeviceConfigurationPage));
+            Routing.RegisterRoute("Settings" + nameof(DeviceConfigurationPage), typeof(DeviceConfigurationPage));
             Routing.RegisterRoute(nameof(ClientDetailPage), typeof(ClientDetailPage));
             Routing.RegisterRoute(nameof(AdmissionCarePlanSearchPage), typeof(AdmissionCarePlanSearchPage));
-            Routing.RegisterRoute(nameof(VisitDetailPage), typeof(VisitDetailPage));
+            Routing.RegisterRoute("History" + nameof(VisitDetailPage), typeof(VisitDetailPage));
             Routing.RegisterRoute(nameof(VisitSelectCarePlanPage), typeof(VisitSelectCarePlanPage));
             Routing.RegisterRoute(nameof(VisitTimeSelectionPage), typeof(VisitTimeSelectionPage));
             Routing.RegisterRoute(nameof(VisitGroupClientPage), typeof(VisitGroupClientPage));

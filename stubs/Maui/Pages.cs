@@ -342,6 +342,10 @@ namespace Microsoft.Maui.Controls
                         continue;
                     }
                     var registered = rooted && i == 0 ? null : Routing.Find(segment);
+                    if (registered != null && FindContent(segment) != null)
+                    {
+                        throw new ArgumentException($"Ambiguous routes matched for: {location}", nameof(location));
+                    }
                     if (registered != null)
                     {
                         _Stack.Add((Page)Activator.CreateInstance(registered));

@@ -15,7 +15,7 @@ namespace IxnoTo.EltaNix.Tests
             var history = ViewModel<VisitHistoryViewModel>();
             Assert.Equal(new[] { completed, running }.OrderBy(g => g), history.Visits.Select(v => v.Id).OrderBy(g => g));
             Run("tap lvwVisits_ItemSelected " + history.Visits.ToList().FindIndex(v => v.Id == completed));
-            Assert.Equal("//VisitHistoryListPage/VisitDetailPage", Route);
+            Assert.Equal("//VisitHistoryListPage/HistoryVisitDetailPage", Route);
             var detail = ViewModel<VisitDetailViewModel>();
             Assert.Equal("Bob Green", detail.CurrentVisit.ClientName);
             Assert.False(detail.AllowTaskSelection);
@@ -35,7 +35,7 @@ namespace IxnoTo.EltaNix.Tests
             var exceptions = ViewModel<VisitHistoryViewModel>();
             Assert.Equal(running, exceptions.Visits.Single().Id);
             Run("tap lvwVisits_ItemSelected 0");
-            Assert.Equal("//VisitHistoryPage/VisitDetailPage", Route);
+            Assert.Equal("//VisitHistoryPage/HistoryVisitDetailPage", Route);
             Assert.Equal(running, ViewModel<VisitDetailViewModel>().CurrentVisit.Id);
         }
     }

@@ -47,7 +47,7 @@ namespace IxnoTo.EltaNix.Tests
 
             Run("go SettingsPage");
             Run("tap DeviceSettingsCommand");
-            Assert.Equal("//SettingsPage/DeviceConfigurationPage", Route);
+            Assert.Equal("//SettingsPage/SettingsDeviceConfigurationPage", Route);
             Run("set Device.Description Jane's work phone");
             Run("tap ContinueCommand");
             Assert.Equal("//SettingsPage", Route);

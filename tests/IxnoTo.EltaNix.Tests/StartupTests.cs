@@ -25,10 +25,10 @@ namespace IxnoTo.EltaNix.Tests
             Login();
             var client = "00000000-0000-0000-0000-0000000003e9";
             foreach (var route in new[] { "///MainPage", "///DeviceConfigurationPage", "///ScheduleListPage", "///VisitHistoryPage?PageType=10",
-                "///LoginPage", "DeviceConfigurationPage?ismodal=true", $"ClientDetailPage?id={client}" })
+                "///LoginPage", "SettingsDeviceConfigurationPage?ismodal=true", $"ClientDetailPage?id={client}" })
             {
                 Assert.StartsWith("ok", Run($"go {route}"));
-                Assert.Equal(route.TrimStart('/').Split('?')[0], Shell.CurrentPage.GetType().Name);
+                Assert.EndsWith(Shell.CurrentPage.GetType().Name, route.TrimStart('/').Split('?')[0]);
             }
         }
     }

@@ -138,8 +138,8 @@ namespace IxnoTo.EltaNix.Services
             if (credentials.IsBiometric)
             {
                 var user = UserFactory.GetForDomainAndUser(_Database, credentials.DomainName, credentials.UserName);
-                credentials.UserUID = user.UserUID;
-                credentials.SyncID = user.SyncID;
+                credentials.UserUID = user?.UserUID ?? 0;
+                credentials.SyncID = user?.SyncID ?? Guid.Empty;
             }
 
             credentials.DeviceTime = DateTime.UtcNow.Ticks;

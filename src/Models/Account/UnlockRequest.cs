@@ -27,7 +27,7 @@ namespace IxnoTo.EltaNix.Models.Account
 
         
         public string? Destination { get; set; }
-        private UnlockRequestMethod _Method;
+        private UnlockRequestMethod _Method = UnlockRequestMethod.None;
         private string? _UserName { get; set; }
         private string? _DomainName { get; set; }
         private string? _FirstName { get; set; }

@@ -354,6 +354,9 @@ namespace IxnoTo.EltaNix.Security.ViewModels
                     Message = "";
                     _Credentials.Method = UnlockRequest.UnlockRequestMethod.None;
                     EMailAddress = "";
+                    PhoneNumber = "";
+                    _ActualEMail = null;
+                    _ActualPhone = null;
 
                     if (string.IsNullOrWhiteSpace(result.EMailAddress) == false)
                     {

@@ -104,7 +104,7 @@ namespace IxnoTo.EltaNix.ViewModels.Visits
 
         public void OpenVisit(Guid transactionID)
         {
-            this.RoutingService.NavigateTo($"VisitDetailPage?VisitID={transactionID}");
+            this.RoutingService.NavigateTo($"HistoryVisitDetailPage?VisitID={transactionID}");
         }
     }
 }

@@ -105,6 +105,10 @@ namespace IxnoTo.EltaNix.Security.ViewModels
                                     await this.StartLogin(true).ContinueWith(x =>
                                     {
                                         this.IsRunning = false;
+                                        if (x.IsFaulted)
+                                        {
+                                            failed = 1;
+                                        }
                                     });
                                 }
                                 catch (Exception ex)
@@ -130,6 +134,10 @@ namespace IxnoTo.EltaNix.Security.ViewModels
                             }
                         }
 
+                    }
+                    else
+                    {
+                        this.IsRunning = false;
                     }
                 }
                 else

@@ -84,7 +84,7 @@ namespace IxnoTo.EltaNix.Services
                     string valuestring = JsonConvert.SerializeObject(credentials);
 
                     var content = new StringContent(valuestring, Encoding.UTF8, "application/json");
-                    var response = await Client.PostAsync("MobileAuth/Authenticate", content);
+                    var response = await Client.PostAsync("MobileAuth/Authenticate", content, token);
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -243,7 +243,7 @@ namespace IxnoTo.EltaNix.Services
                             break;
                     }
 
-                    var response = await Client.PostAsync(endpoint, content);
+                    var response = await Client.PostAsync(endpoint, content, token);
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -332,7 +332,7 @@ namespace IxnoTo.EltaNix.Services
                 }
 
                 var content = new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
-                var response = await Client.PostAsync(endpoint, content);
+                var response = await Client.PostAsync(endpoint, content, token);
 
                 if (response.IsSuccessStatusCode)
                 {

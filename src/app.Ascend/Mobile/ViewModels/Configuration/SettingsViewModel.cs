@@ -39,7 +39,7 @@ namespace IxnoTo.EltaNix.ViewModels.Configuration
         /// <returns></returns>
         public async Task DeviceSettings()
         {
-            await RoutingService.NavigateTo("DeviceConfigurationPage?ismodal=true", false).ContinueWith(x => { });
+            await RoutingService.NavigateTo("SettingsDeviceConfigurationPage?ismodal=true", false).ContinueWith(x => { });
         }
 
         public void FaceID()
