@@ -44,7 +44,7 @@ namespace IxnoTo.EltaNix.Models.Visits
             {
                 database.Connection.Update(visitTask);
 
-                database.Connection.Table<VisitTaskScore>().Where(vts => vts.VisitTaskID == visitTask.ID).ToList().FindAll(x => visitTask.Scores?.Any(y => x.ID == y.ID) == false).ForEach(s => database.Connection.Delete(s));
+                VisitTaskScoreFactory.GetForVisitTaskID(database, visitTask.ID).FindAll(x => visitTask.Scores?.Any(y => x.ID == y.ID) == false).ForEach(s => database.Connection.Delete(s));
             }
             else
             {
@@ -54,7 +54,7 @@ namespace IxnoTo.EltaNix.Models.Visits
             visitTask.Scores?.ForEach(s =>
             {
                 s.VisitTaskID = visitTask.ID;
-                database.Connection.InsertOrReplace(s);
+                VisitTaskScoreFactory.InsertOrUpdate(database, s);
             });
         }
     }
