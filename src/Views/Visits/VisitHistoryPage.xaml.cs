@@ -4,7 +4,7 @@ using IxnoTo.EltaNix.Models.Visits;
 
 namespace IxnoTo.EltaNix.Views.Visits;
 
-public partial class VisitHistoryPage
+public partial class VisitHistoryPage : ContentPage
 {
     internal VisitHistoryViewModel ViewModel { get; set; } = new VisitHistoryViewModel();
 

@@ -1,5 +1,0 @@
-namespace IxnoTo.EltaNix.Views.Visits;
-
-public partial class VisitHistoryPage : ContentPage
-{
-}
