@@ -87,8 +87,7 @@ namespace IxnoTo.EltaNix.Models.Visits
         {
             get
             {
-                DateTime? sst = ScheduledStartTime;
-                return sst == null ? null : ((DateTime)sst).AddHours((double)ScheduledDuration);
+                return ScheduledStartTime?.AddHours((double)ScheduledDuration);
             }
         }
 
@@ -113,8 +112,7 @@ namespace IxnoTo.EltaNix.Models.Visits
         {
             get
             {
-                DateTime? sst = ScheduledStartTime;
-                return sst == null ? null : ((DateTime)sst).ToString("hh:mm tt");
+                return ScheduledStartTime?.ToString("hh:mm tt");
             }
         }
 
@@ -124,8 +122,7 @@ namespace IxnoTo.EltaNix.Models.Visits
         {
             get
             {
-                DateTime? sET = ScheduledEndTime;
-                return sET == null ? null : ((DateTime)sET).ToString("hh:mm tt");
+                return ScheduledEndTime?.ToString("hh:mm tt");
             }
         }
 
@@ -291,7 +288,7 @@ namespace IxnoTo.EltaNix.Models.Visits
                 foreach (ICarePlanTask cpt in carePlan.StandardTasks)
                 {
                     taskFound = false;
-                    taskOrder = (short)(((int)taskOrder) + 1);
+                    taskOrder++;
 
                     foreach (VisitTask t in this.TaskCodes.Where(x => x.TaskCodeUID == cpt.TaskCodeUID))
                     {

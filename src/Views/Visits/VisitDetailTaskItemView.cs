@@ -319,7 +319,7 @@ namespace IxnoTo.EltaNix.Views.Visits
                 };
                 editButton.SetBinding(Button.IsVisibleProperty,
                     new Binding("AllowTaskSelection", BindingMode.Default, source: _VisitDetailViewModel));
-                editButton.Clicked += EditNoteButton_Clicked; ;
+                editButton.Clicked += EditNoteButton_Clicked;
             }
 
             var stack = new VerticalStackLayout();

@@ -18,8 +18,6 @@ public partial class VisitHistoryPage : ContentPage
     protected override void OnAppearing()
     {
         ThreadPool.QueueUserWorkItem(Initialize);
-
-        return;
     }
 
     internal void Initialize(object state)
@@ -28,10 +26,7 @@ public partial class VisitHistoryPage : ContentPage
 
         ViewModel.Refresh().ContinueWith(x =>
         {
-            return;
         });
-
-        return;
     }
 
     private void lvwVisits_ItemSelected(object sender, SelectedItemChangedEventArgs e)
@@ -41,7 +36,7 @@ public partial class VisitHistoryPage : ContentPage
         {
             this.lvwVisits.SelectedItem = null;
 
-            ((VisitHistoryViewModel)this.BindingContext).OpenVisit(visit.Id);
+            ViewModel.OpenVisit(visit.Id);
         }
     }
 }
