@@ -268,7 +268,7 @@ namespace IxnoTo.EltaNix.Common.Utilities
 						case LowestHours.DayWorked:
 							result.Hours = DailyWorkHoursBalance;
 							lowestHours = result.Hours;
-							if (lowestHours != null && lowestHours.Value > 24)
+							if (lowestHours != null && lowestHours.Value > maxDayWorkedHours)
 								lowestHours = maxDayWorkedHours;
 							break;
 						case LowestHours.WeekWorked:

@@ -97,7 +97,7 @@ namespace IxnoTo.EltaNix.Models.Clients
                         try
                         {
                             var carePlans = AdmissionCarePlanFactory.GetForAdmission(database, dbAdmission.Id);
-                            var ob = database.Connection.Update(serverAdmission);
+                            database.Connection.Update(serverAdmission);
 
                             // If there are any of these care plans that are in the list from the server
                             // update the care plan so our copy is up to date.
