@@ -200,7 +200,7 @@ namespace IxnoTo.EltaNix.Common
                 // Pull out the best location from the array
                 locationResult = BestCoordinate(goodCoordinates, checkCoordinates, currentDate, maxDistance);
 
-                if (locationResult is null == false)
+                if (locationResult is not null)
                 {
                     double? accuracy;
                     if (locationResult.Timestamp < DateTimeOffset.UtcNow.AddMinutes(VALID_TIME))

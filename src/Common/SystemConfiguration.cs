@@ -32,7 +32,7 @@ namespace IxnoTo.EltaNix.Common
         {
             get
             {
-                switch ((DeviceInformation.Modes)Mode)
+                switch (Mode)
                 {
                     case DeviceInformation.Modes.Staging:
                         return GetStagingEnvironmentName;
@@ -49,7 +49,7 @@ namespace IxnoTo.EltaNix.Common
         {
             get
             {
-                switch ((DeviceInformation.Modes)Mode)
+                switch (Mode)
                 {
                     case DeviceInformation.Modes.Staging:
                         return GetStagingURIEndPoint;
@@ -65,7 +65,7 @@ namespace IxnoTo.EltaNix.Common
         {
             get
             {
-                switch ((DeviceInformation.Modes)Mode)
+                switch (Mode)
                 {
                     case DeviceInformation.Modes.Staging:
                         return GetStagingPortalURL;
