@@ -70,7 +70,7 @@ public class ShellRoutingService : IRoutingService
     /// <returns></returns>
     public Task GoBack()
     {
-        return MainThread.InvokeOnMainThreadAsync(() => (Microsoft.Maui.Controls.Shell.Current as Shell)?.Navigation?.PopAsync());
+        return MainThread.InvokeOnMainThreadAsync(() => Shell.Current?.Navigation?.PopAsync());
     }
 
     /// <summary>
@@ -79,7 +79,7 @@ public class ShellRoutingService : IRoutingService
     /// <returns></returns>
     public Task GoBack(bool animated)
     {
-        return MainThread.InvokeOnMainThreadAsync(async () => await ((Shell)Microsoft.Maui.Controls.Shell.Current)?.Navigation?.PopAsync(animated)!);
+        return MainThread.InvokeOnMainThreadAsync(async () => await Shell.Current?.Navigation?.PopAsync(animated)!);
     }
 
     /// <summary>
@@ -88,7 +88,7 @@ public class ShellRoutingService : IRoutingService
     /// <returns></returns>
     public Task GoBackModal()
     {
-        return MainThread.InvokeOnMainThreadAsync(() => ((Shell)Microsoft.Maui.Controls.Shell.Current)?.Navigation?.PopModalAsync());
+        return MainThread.InvokeOnMainThreadAsync(() => Shell.Current?.Navigation?.PopModalAsync());
     }
 
     /// <summary>
@@ -97,6 +97,6 @@ public class ShellRoutingService : IRoutingService
     /// <returns></returns>
     public Task GoBackModal(bool animated)
     {
-        return MainThread.InvokeOnMainThreadAsync(async () => await ((Shell)Microsoft.Maui.Controls.Shell.Current)?.Navigation?.PopModalAsync(animated)!);
+        return MainThread.InvokeOnMainThreadAsync(async () => await Shell.Current?.Navigation?.PopModalAsync(animated)!);
     }
 }

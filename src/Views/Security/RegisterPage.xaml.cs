@@ -16,12 +16,12 @@ namespace IxnoTo.EltaNix.Views.Security
     public RegisterPage()
     {
       InitializeComponent();
-      base.BindingContext = (object) _ViewModel;
+      BindingContext = _ViewModel;
     }
     protected override void OnAppearing()
     {
       base.OnAppearing();
-      ((VisualElement)txtDomainName).Focus();
+      txtDomainName.Focus();
     }
   }
 }
