@@ -1,28 +1,27 @@
 namespace IxnoTo.EltaNix.Common.Utilities
 {
-    //
-    // Summary:
-    //     KeyboardShownEventArgs: keyboard event Args
+    /// <summary>
+    /// KeyboardShownEventArgs: keyboard event Args
+    /// </summary>
     public class KeyboardShownEventArgs
     {
-        //
-        // Summary:
-        //     public KeyboardShownEventArgs
+        /// <summary>
+        /// public KeyboardShownEventArgs
+        /// </summary>
         public KeyboardShownEventArgs() { }
-        //
-        // Summary:
-        //     public KeyboardShownEventArgs
-        //
-        // Parameters:
-        //   isShown:
+
+        /// <summary>
+        /// public KeyboardShownEventArgs
+        /// </summary>
+        /// <param name="isShown">Whether the keyboard is shown</param>
         public KeyboardShownEventArgs(bool isShown)
         {
             IsShown = isShown;
         }
 
-        //
-        // Summary:
-        //     Gets or sets whether the keyboard is shown
+        /// <summary>
+        /// Gets or sets whether the keyboard is shown
+        /// </summary>
         public bool IsShown { get; set; }
     }
 }
