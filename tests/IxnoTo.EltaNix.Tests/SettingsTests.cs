@@ -16,7 +16,7 @@ namespace IxnoTo.EltaNix.Tests
             Run("gps 39.9612 -82.9988");
             Run("tap cmdCheckConnection_Clicked");
 
-            var diagnostics = ViewModel<DiagnosicViewModel>();
+            var diagnostics = ViewModel<DiagnosticViewModel>();
             Assert.Equal("Connected", diagnostics.AscendServerStatus);
             Assert.Equal("Completed", diagnostics.GPSStatus);
             Assert.Equal("39.9612", diagnostics.GPSLatitude);

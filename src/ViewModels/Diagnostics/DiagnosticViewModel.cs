@@ -10,7 +10,7 @@ using System.Windows.Input;
 
 namespace IxnoTo.EltaNix.ViewModels.Diagnostics
 {
-    public class DiagnosicViewModel : BaseViewModel
+    public class DiagnosticViewModel : BaseViewModel
     {
         public ICommand EndVisitCommand { get; private set; }
 
@@ -45,7 +45,7 @@ namespace IxnoTo.EltaNix.ViewModels.Diagnostics
         /*
          * Constructor
          */
-        public DiagnosicViewModel() : base()
+        public DiagnosticViewModel() : base()
         {
             // Start the GPS Location
             LocationServiceHelper.StartLocationService();

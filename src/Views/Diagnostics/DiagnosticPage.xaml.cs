@@ -10,7 +10,7 @@ public partial class DiagnosticPage : ContentPage
 {
     private Map _Map;
     private bool _CheckGPSAgain = true;
-    private DiagnosicViewModel _ViewModel = new DiagnosicViewModel();
+    private DiagnosticViewModel _ViewModel = new DiagnosticViewModel();
 
     public DiagnosticPage()
     {
@@ -66,9 +66,9 @@ public partial class DiagnosticPage : ContentPage
 
     private void Vm_OnLocationChanged(object sender, EventArgs e)
     {
-        if (sender is DiagnosicViewModel)
+        if (sender is DiagnosticViewModel)
         {
-            DiagnosicViewModel vm = sender as DiagnosicViewModel;
+            DiagnosticViewModel vm = sender as DiagnosticViewModel;
             var position = new Location(vm.Location.Latitude, vm.Location.Longitude);
 
             MainThread.BeginInvokeOnMainThread(() =>
