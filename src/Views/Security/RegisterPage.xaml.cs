@@ -1,6 +1,3 @@
-using System.CodeDom.Compiler;
-using System.Diagnostics.CodeAnalysis;
-using System.Runtime.Versioning;
 using IxnoTo.EltaNix.Security.ViewModels;
 using IxnoTo.EltaNix.Common.Behaviors;
 using Microsoft.Maui.Controls.Xaml;
@@ -10,18 +7,18 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui;
 namespace IxnoTo.EltaNix.Views.Security
 {
-  public partial class RegisterPage : ContentPage
-  {
-    private RegisterViewModel _ViewModel { get; set; } = new RegisterViewModel();
-    public RegisterPage()
+    public partial class RegisterPage : ContentPage
     {
-      InitializeComponent();
-      BindingContext = _ViewModel;
+        private RegisterViewModel _ViewModel { get; set; } = new RegisterViewModel();
+        public RegisterPage()
+        {
+            InitializeComponent();
+            BindingContext = _ViewModel;
+        }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            txtDomainName.Focus();
+        }
     }
-    protected override void OnAppearing()
-    {
-      base.OnAppearing();
-      txtDomainName.Focus();
-    }
-  }
 }
