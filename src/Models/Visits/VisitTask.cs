@@ -167,21 +167,18 @@ namespace IxnoTo.EltaNix.Models.Visits
                 if (string.IsNullOrWhiteSpace(StringValue))
                     StringValue = "0";
 
-                if (!string.IsNullOrWhiteSpace(StringValue))
+                try
                 {
-                    try
+                    if (Decimal.TryParse(StringValue, out v))
                     {
-                        if (Decimal.TryParse(StringValue, out v))
-                        {
-                            decimal v2 = v - Math.Floor(v);
+                        decimal v2 = v - Math.Floor(v);
 
-                            v = Convert.ToDecimal(value) + v2;
+                        v = Convert.ToDecimal(value) + v2;
 
-                            StringValue = v.ToString();
-                        }
+                        StringValue = v.ToString();
                     }
-                    catch { }
                 }
+                catch { }
             }
         }
 
@@ -214,19 +211,16 @@ namespace IxnoTo.EltaNix.Models.Visits
                 if (string.IsNullOrWhiteSpace(StringValue))
                     StringValue = "0";
 
-                if (!string.IsNullOrWhiteSpace(StringValue))
+                try
                 {
-                    try
+                    if (Decimal.TryParse(StringValue, out v))
                     {
-                        if (Decimal.TryParse(StringValue, out v))
-                        {
-                            int h = Convert.ToInt32(Math.Floor(v));
+                        int h = Convert.ToInt32(Math.Floor(v));
 
-                            StringValue = (h + (Convert.ToDecimal(value)/60.0m)).ToString();
-                        }
+                        StringValue = (h + (Convert.ToDecimal(value)/60.0m)).ToString();
                     }
-                    catch { }
                 }
+                catch { }
             }
         }
 
